@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
+using XmlTool.Importers;
 
 namespace XmlTool;
 
@@ -791,5 +793,101 @@ public partial class Form1
 
 			return;
 		}
+	}
+
+	private void validateButton_Click(object sender, EventArgs e)
+	{
+		RunProfileCheck(preview: false);
+	}
+
+	private void previewButton_Click(object sender, EventArgs e)
+	{
+		RunProfileCheck(preview: true);
+	}
+
+	/// <summary>
+	/// Validate and Preview share one path: the selected profile's package is read by its class and
+	/// every count of the summary is shown. Errors are caught and shown as import errors are.
+	/// </summary>
+	private void RunProfileCheck(bool preview)
+	{
+		if (profileComboBox.SelectedItem is not ImportProfileViewModel profile)
+		{
+			return;
+		}
+
+		string action = preview ? "Preview" : "Validation";
+		try
+		{
+			statusValueLabel.Text = $"{action} running";
+			AppendLog($"Starting {profile.Name} {action.ToLowerInvariant()}.");
+			object summary = CheckProfile(profile, preview);
+			var values = summary.GetType().GetProperties().Select(x => $"{x.Name}: {x.GetValue(summary)}").ToList();
+			statusValueLabel.Text = $"{action} complete";
+			AppendLog($"{profile.Name} {action.ToLowerInvariant()} complete. {string.Join(", ", values)}.");
+			MessageBox.Show($"{action} completed successfully.\n\n{string.Join("\n", values)}", $"{action} Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
+		}
+		catch (Exception ex)
+		{
+			statusValueLabel.Text = $"{action} failed";
+			AppendLog($"{profile.Name} {action.ToLowerInvariant()} failed: {ex.Message}");
+			MessageBox.Show(ex.Message, $"{action} Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+		}
+	}
+
+	/// <summary>
+	/// Validate reads the XML only. Preview compares it with the database where the profile's class
+	/// can, which needs the config as import does; elsewhere it gives the same XML summary.
+	/// </summary>
+	private object CheckProfile(ImportProfileViewModel profile, bool preview)
+	{
+		var xmlPath = ResolveProfileXmlPath(profile);
+		// Only the database branches ask for the connection string, so a missing config stops them
+		// alone, with the message that import shows.
+		string ConnectionString() => _config?.ConnectionString ?? throw new InvalidOperationException($"config.txt is missing or invalid.\n\nExpected path:\n{DatabaseHelper.GetConfigPath()}");
+
+		return profile.Name switch
+		{
+			"Digimon_List" => DigimonBaseInfoImporter.ValidateXml(xmlPath),
+			"Monster" => MonsterPackageImporter.ValidateXml(xmlPath, ResolveMonsterSkillXmlPath()),
+			"Buff" => BuffAssetImporter.ValidateXml(xmlPath),
+			"Achieve" => AchievementAssetImporter.ValidateXml(xmlPath, ResolveAchieveHeaderXmlPath()),
+			"DigimonEvo" => DigimonEvolutionAssetImporter.ValidateXml(xmlPath, ResolveBattleEvoXmlPath()),
+			"Digimon_Book" => DigimonBookAssetImporter.ValidateXml(xmlPath, ResolveDigimonBookDeckOptionXmlPath(), ResolveDigimonBookEncyclopediaExceptionXmlPath(), ResolveDigimonBookDeckCompositionXmlPath()),
+			"DMBase" => DMBaseStatusApplyImporter.ValidateXml(xmlPath),
+			"Event" => EventAssetImporter.ValidateXml(xmlPath),
+			"ExtraExchange" => ExtraEvolutionAssetImporter.ValidateXml(xmlPath),
+			"InfiniteWar" => InfiniteWarArenaDailyImporter.ValidateXml(xmlPath, ResolveInfiniteWarStageInfoXmlPath(), ResolveInfiniteWarSummonMonsterXmlPath(), ResolveInfiniteWarRankRewardXmlPath(), ResolveInfiniteWarAwardNpcXmlPath()),
+			"ItemList" => ItemListAssetImporter.ValidateXml(xmlPath, ResolveItemMakingXmlPath(), ResolveItemAccessoryXmlPath(), ResolveItemXaiXmlPath()),
+			"MapList" => MapAssetImporter.ValidateXml(xmlPath),
+			"MapMonsterList" => preview ? MapMonsterListConfigImporter.AssessDatabase(ConnectionString(), xmlPath) : MapMonsterListConfigImporter.ValidateXml(xmlPath),
+			"MapNpc" => preview ? MapNpcAssetImporter.AssessDatabase(ConnectionString(), xmlPath) : MapNpcAssetImporter.ValidateXml(xmlPath),
+			"MapPortal" => preview ? MapPortalAssetImporter.AssessDatabase(ConnectionString(), xmlPath) : MapPortalAssetImporter.ValidateXml(xmlPath),
+			"MapRegion" => preview
+				? MapRegionAssetImporter.AssessDatabase(ConnectionString(), xmlPath, ResolveMapBuffRegionXmlPath(), ResolveMapLimitEvoXmlPath())
+				: MapRegionAssetImporter.ValidateXml(xmlPath, ResolveMapBuffRegionXmlPath(), ResolveMapLimitEvoXmlPath()),
+			"Npc" => preview
+				? NpcPackageImporter.AssessDatabase(ConnectionString(), xmlPath, ResolveNpcModelInfoXmlPath(), ResolveNpcEventXmlPath())
+				: NpcPackageImporter.ValidateXml(xmlPath, ResolveNpcModelInfoXmlPath(), ResolveNpcEventXmlPath()),
+			"Quest" => preview ? QuestAssetImporter.AssessDatabase(ConnectionString(), xmlPath) : QuestAssetImporter.ValidateXml(xmlPath),
+			"Skill" => SkillAssetImporter.ValidateXml(xmlPath, ResolveSkillTamerSkillXmlPath(), ResolveSkillAreaCheckXmlPath()),
+			"MapObject" => preview ? MapObjectProfileInspector.AssessDatabase(ConnectionString(), xmlPath) : MapObjectProfileInspector.ValidateXml(xmlPath),
+			"Reward" => preview ? RewardProfileInspector.AssessDatabase(ConnectionString(), xmlPath) : RewardProfileInspector.ValidateXml(xmlPath),
+			"Ride" => preview ? RideProfileInspector.AssessDatabase(ConnectionString(), xmlPath) : RideProfileInspector.ValidateXml(xmlPath),
+			"Scene" => preview ? SceneProfileInspector.AssessDatabase(ConnectionString(), xmlPath) : SceneProfileInspector.ValidatePackage(xmlPath),
+			"ServerTransfer" => preview ? ServerTransferProfileInspector.AssessDatabase(ConnectionString(), xmlPath) : ServerTransferProfileInspector.ValidateXml(xmlPath),
+			"Tactics" => preview ? TacticsProfileInspector.AssessDatabase(ConnectionString(), xmlPath) : TacticsProfileInspector.ValidatePackage(xmlPath),
+			"MasterCard" => MasterCardProfileInspector.ValidatePackage(xmlPath),
+			"Nature" => NatureProfileInspector.ValidatePackage(xmlPath),
+			"New_Element" => NewElementProfileInspector.ValidatePackage(xmlPath),
+			"Passive_Ability" => PassiveAbilityProfileInspector.ValidatePackage(xmlPath),
+			"Talk" => TalkProfileInspector.ValidatePackage(xmlPath),
+			"TimeCharge" => TimeChargeProfileInspector.ValidatePackage(xmlPath),
+			"Tutorial" => TutorialProfileInspector.ValidateXml(xmlPath),
+			"UIText" => UITextProfileInspector.ValidateXml(xmlPath),
+			"Weather" => WeatherProfileInspector.ValidateXml(xmlPath),
+			"WorldMap" => WorldMapProfileInspector.ValidatePackage(xmlPath),
+			_ => throw new InvalidOperationException($"Profile '{profile.Name}' has no XML check yet.")
+		};
 	}
 }

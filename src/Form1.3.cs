@@ -63,7 +63,7 @@ namespace XmlTool
             yield return new ImportProfileViewModel(
                 name: "Digimon_List",
                 description: "Imports Digimon base records from DigimonList.xml into the main digimon table.",
-                sourceXmlPath: @"Digimon_List\DigimonList.xml",
+                xmlPath: @"Digimon_List\DigimonList.xml",
                 targetTables: new[] { "Asset.DigimonBaseInfo" },
                 notes: new[]
                 {
@@ -72,14 +72,14 @@ namespace XmlTool
                     "Saved Digimon/evolution references to types missing from DigimonList.xml are removed before replace.",
                     "Identity values are rebuilt in XML order so the table stays consistent after replace."
                 },
-                supported: true,
-                implemented: true,
+                canImport: true,
+                canReplace: true,
                 status: "Ready");
 
             yield return new ImportProfileViewModel(
                 name: "Monster",
                 description: "Imports base monster rows and monster skill rows from the Monster package.",
-                sourceXmlPath: @"Monster\Monster.xml",
+                xmlPath: @"Monster\Monster.xml",
                 targetTables: new[]
                 {
                     "Asset.MonsterBaseInfo",
@@ -93,14 +93,14 @@ namespace XmlTool
                     "MonsterHit.xml stays client-only because there is no matching Asset hit table.",
                     "MonsterSkillTerms.xml stays client-only for now because there is no matching Asset terms/range table."
                 },
-                supported: true,
-                implemented: true,
+                canImport: true,
+                canReplace: true,
                 status: "Ready");
 
             yield return new ImportProfileViewModel(
                 name: "Buff",
                 description: "Imports the server-used buff rows from Buff.xml into Asset.Buff.",
-                sourceXmlPath: @"Buff\Buff.xml",
+                xmlPath: @"Buff\Buff.xml",
                 targetTables: new[] { "Asset.Buff" },
                 notes: new[]
                 {
@@ -109,8 +109,8 @@ namespace XmlTool
                     "This profile replaces Asset.Buff inside one transaction.",
                     "Identity values are rebuilt in XML order so the table stays consistent after replace."
                 },
-                supported: true,
-                implemented: true,
+                canImport: true,
+                canReplace: true,
                 status: "Ready");
         }
     }

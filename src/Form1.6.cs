@@ -303,18 +303,18 @@ namespace XmlTool
                 string xmlPath,
                 IEnumerable<string> targetTables,
                 IEnumerable<string> notes,
-                bool supportsValidation,
-                bool supportsImport,
-                string statusText)
+                bool canImport,
+                bool canReplace,
+                string status)
             {
                 Name = name;
                 Description = description;
                 XmlPath = xmlPath;
                 TargetTables = targetTables.ToList();
                 Notes = notes.ToList();
-                SupportsValidation = supportsValidation;
-                SupportsImport = supportsImport;
-                StatusText = statusText;
+                SupportsValidation = canImport;
+                SupportsImport = canReplace;
+                StatusText = status;
             }
 
             public string Name { get; }

@@ -267,7 +267,7 @@ public static class MapPortalAssetImporter
     /// Runs one prepared command repeatedly, rebinding parameters for each record. The returned
     /// value is the sum of affected rows reported by the server.
     /// </summary>
-    private static int UpdateExistingPortals(SqlConnection connection, SqlTransaction transaction, IReadOnlyList<MapPortalRecord> records, IReadOnlySet<int> existingPortalIds)
+    private static int UpdateExistingPortals(SqlConnection connection, SqlTransaction transaction, IReadOnlyList<MapPortalRecord> records, HashSet<int> existingPortalIds)
     {
         using var command = new SqlCommand("""
 UPDATE [Asset].[Portal]

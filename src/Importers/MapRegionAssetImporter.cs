@@ -395,7 +395,7 @@ FROM
 
         // Collapses whitespace runs to single spaces, e.g. "  North   Gate " becomes "North Gate".
         var normalized = sb.ToString().Split([' ', '\t', '\r', '\n'], StringSplitOptions.RemoveEmptyEntries);
-        return string.Join(' ', normalized).Trim();
+        return string.Join(" ", normalized).Trim();
     }
 
     /// <summary>

@@ -1,0 +1,76 @@
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace XmlTool.Tests;
+
+public class FormTests
+{
+    [Fact]
+    public void Start_lists_supported_known_and_discovered_profiles()
+    {
+        using var driver = new FormDriver(FormDriver.Config(FormDriver.FixtureRoot));
+        var names = driver.Profiles.Items.Cast<object>().Select(x => x.ToString()).ToList();
+
+        Assert.Equal(names.OrderBy(x => x, StringComparer.OrdinalIgnoreCase), names);
+        Assert.Contains("Digimon_List", names);
+        Assert.Contains("Achieve", names);
+        Assert.Contains("Model", names);
+        Assert.Contains("Loose", names);
+        Assert.Equal(3 + 41 + 2, names.Count);
+        Assert.Contains("XML root path: " + FormDriver.FixtureRoot, driver.Log);
+
+        driver.Select("Loose");
+        Assert.False(driver.Control<Button>("validateButton").Enabled);
+        Assert.Equal("Mapping pending", driver.Status);
+        driver.Select("Digimon_List");
+        Assert.True(driver.Control<Button>("importButton").Enabled);
+    }
+
+    [Fact]
+    public void Start_without_config_keeps_the_window_up_with_config_missing()
+    {
+        var configPath = XmlTool.DatabaseHelper.GetConfigPath();
+        var moved = configPath + ".moved";
+        File.Move(configPath, moved);
+        try
+        {
+            using var driver = new FormDriver(null);
+            Assert.True(driver.Form.Visible);
+            Assert.Equal("Config missing", driver.Status);
+            Assert.Contains("Expected at: " + configPath, driver.Log);
+            Assert.False(driver.Control<Button>("importButton").Enabled);
+        }
+        finally
+        {
+            File.Move(moved, configPath);
+        }
+    }
+
+    [Fact]
+    public void Validate_Digimon_List_shows_the_record_count()
+    {
+        using var driver = new FormDriver(FormDriver.Config(FormDriver.FixtureRoot));
+        driver.Select("Digimon_List");
+
+        var line = driver.Press("validateButton");
+
+        Assert.Equal("Validation complete", driver.Status);
+        Assert.Contains("Digimon_List validation complete. RecordCount: 3,", line);
+        Assert.Contains("Validation Complete", driver.DialogCaptions);
+    }
+
+    [Fact]
+    public void Validate_reports_a_bad_file_instead_of_throwing()
+    {
+        var root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+        Directory.CreateDirectory(Path.Combine(root, "Digimon_List"));
+        File.WriteAllText(Path.Combine(root, "Digimon_List", "DigimonList.xml"), "<DigimonList><Digimon><Species>1</Species></Digimon></DigimonList>");
+        using var driver = new FormDriver(FormDriver.Config(root));
+        driver.Select("Digimon_List");
+
+        var line = driver.Press("validateButton");
+
+        Assert.Equal("Validation failed", driver.Status);
+        Assert.Contains("Digimon row 1 (Species=1, Model=?) is missing required field 'Model'.", line);
+        Assert.Contains("Validation Error", driver.DialogCaptions);
+    }
+}
