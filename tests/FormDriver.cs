@@ -28,6 +28,16 @@ internal sealed class FormDriver : IDisposable
 
     public static string FixtureRoot => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Fixtures");
 
+    /// <summary>A new XML root holding a copy of one profile's fixture package, free to change.</summary>
+    public static string CopyFixture(string profile)
+    {
+        var root = Path.Combine(Path.GetTempPath(), "xmltool-tests", Guid.NewGuid().ToString("N"));
+        var target = Directory.CreateDirectory(Path.Combine(root, profile)).FullName;
+        foreach (var file in Directory.GetFiles(Path.Combine(FixtureRoot, profile)))
+            File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
+        return root;
+    }
+
     public T Control<T>(string name) =>
         (T)typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(Form);
 

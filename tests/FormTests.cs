@@ -38,6 +38,12 @@ public class FormTests
             Assert.Equal("Config missing", driver.Status);
             Assert.Contains("Expected at: " + configPath, driver.Log);
             Assert.False(driver.Control<Button>("importButton").Enabled);
+
+            // Preview reads the database for Quest, so it needs the config, as import does.
+            driver.Select("Quest");
+            var log = driver.Press("previewButton");
+            Assert.Equal("Preview failed", driver.Status);
+            Assert.Contains("Quest preview failed: config.txt is missing or invalid.", log);
         }
         finally
         {
@@ -56,6 +62,19 @@ public class FormTests
         Assert.Equal("Validation complete", driver.Status);
         Assert.Contains("Digimon_List validation complete. RecordCount: 3,", line);
         Assert.Contains("Validation Complete", driver.DialogCaptions);
+    }
+
+    [Fact]
+    public void Preview_of_a_package_without_a_database_step_shows_its_xml_summary()
+    {
+        using var driver = new FormDriver(FormDriver.Config(FormDriver.FixtureRoot));
+        driver.Select("Buff");
+
+        var log = driver.Press("previewButton");
+
+        Assert.Equal("Preview complete", driver.Status);
+        Assert.Contains("Buff preview complete. RecordCount: 2,", log);
+        Assert.Contains("Preview Complete", driver.DialogCaptions);
     }
 
     [Fact]
