@@ -23,6 +23,14 @@ internal sealed class TestDatabase
         return command.ExecuteNonQuery();
     }
 
+    /// <summary>Presses Import on the profile's fixture package against this database.</summary>
+    public string Import(string profile, string? xmlRoot = null)
+    {
+        using var driver = new FormDriver(FormDriver.Config(xmlRoot ?? FormDriver.FixtureRoot, ConnectionString));
+        driver.Select(profile);
+        return driver.Press("importButton");
+    }
+
     public long Count(string table) => Convert.ToInt64(Column($"SELECT COUNT(*) FROM {table};")[0]);
 
     /// <summary>The first column of every row the query returns, as text.</summary>

@@ -421,7 +421,7 @@ CREATE TABLE [Asset.SkillCodeApply] (
     [AdditionalValue] INTEGER,
     [SkillCodeAssetId] INTEGER,
     [IncreaseValue] INTEGER,
-    [Chance] REAL
+    [Chance] INTEGER
 );
 CREATE TABLE [Asset.SkillInfo] (
     [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
