@@ -126,6 +126,92 @@ public class ImportTests
         Assert.Equal(["1:7100:1:1"], database.Column("SELECT [Id] || ':' || [ItemId] || ':' || [Amount] || ':' || [ExtraEvolutionId] FROM [Asset].[ExtraEvolutionRequired];"));
     }
 
+    [Fact]
+    public void Achieve_replaces_the_achievements_and_leaves_the_header_client_side()
+    {
+        var database = new TestDatabase();
+        database.Execute("INSERT INTO [Asset].[Achievement] ([QuestId]) VALUES (999), (998);");
+
+        var log = database.Import("Achieve");
+
+        Assert.Contains("Achieve import complete. Deleted 2, inserted 3. Header rows left client-side: 2.", log);
+        Assert.Equal(["1:10:1:0", "2:20:2:101", "3:30:1:102"],
+            database.Column("SELECT [Id] || ':' || [QuestId] || ':' || [Type] || ':' || [BuffId] FROM [Asset].[Achievement] ORDER BY [Id];"));
+    }
+
+    [Fact]
+    public void Event_keeps_day_and_slot_numbers_of_the_non_empty_rewards()
+    {
+        var database = new TestDatabase();
+        database.Execute("INSERT INTO [Asset].[TimeEvent] ([ItemId]) VALUES (1);");
+
+        var log = database.Import("Event");
+
+        Assert.Contains("Event import complete. Deleted monthly 0, time reward 1. Inserted monthly 2, time reward 3.", log);
+        Assert.Equal(["1:1:5001:1", "2:3:5003:3"], database.Column("SELECT [Id] || ':' || [CurrentDay] || ':' || [ItemId] || ':' || [ItemCount] FROM [Asset].[MonthlyEvent] ORDER BY [Id];"));
+        Assert.Equal(["1:0:1:6001", "2:0:3:6003", "3:1:1:6002"],
+            database.Column("SELECT [Id] || ':' || [CurrentReward] || ':' || [RewardIndex] || ':' || [ItemId] FROM [Asset].[TimeEvent] ORDER BY [Id];"));
+    }
+
+    [Fact]
+    public void InfiniteWar_groups_rewards_by_week_day()
+    {
+        var database = new TestDatabase();
+        database.Execute("INSERT INTO [Asset].[ArenaDailyItemRewards] ([WeekDay]) VALUES (6);");
+
+        var log = database.Import("InfiniteWar");
+
+        Assert.Contains("InfiniteWar import complete. Deleted groups 1, reward rows 0. Inserted groups 2, reward rows 3.", log);
+        Assert.Equal(["1:3", "2:1"], database.Column("SELECT [Id] || ':' || [WeekDay] FROM [Asset].[ArenaDailyItemRewards] ORDER BY [Id];"));
+        Assert.Equal(["1:8001:10:1", "2:8002:20:2", "3:8003:30:1"],
+            database.Column("SELECT [Id] || ':' || [ItemId] || ':' || [RequiredCoins] || ':' || [RewardId] FROM [Asset].[ArenaDailyItemReward] ORDER BY [Id];"));
+    }
+
+    [Fact]
+    public void ItemList_links_crafts_materials_and_accessory_rolls()
+    {
+        var database = new TestDatabase();
+        database.Execute("INSERT INTO [Asset].[ItemInfo] ([ItemId]) VALUES (1);");
+        database.Execute("INSERT INTO [Asset].[Xai] ([ItemId]) VALUES (1);");
+
+        var log = database.Import("ItemList");
+
+        Assert.Contains("ItemList import complete. Deleted ItemInfo 1, ItemCraft 0, ItemCraftMaterial 0, AccessoryRoll 0, AccessoryRollStatus 0, Xai 1. Inserted ItemInfo 3, ItemCraft 2, ItemCraftMaterial 2, AccessoryRoll 1, AccessoryRollStatus 2, Xai 2.", log);
+        Assert.Equal(["1:5001:Potion:10:99:1", "2:5002:Ether:20:99:0", "3:5003:Sword:0:0:3"],
+            database.Column("SELECT [Id] || ':' || [ItemId] || ':' || [Name] || ':' || [SellPrice] || ':' || [Overlap] || ':' || [Target] FROM [Asset].[ItemInfo] ORDER BY [Id];"));
+        Assert.Equal(["1:1:5003:90010:50", "2:2:5002:90010:100"],
+            database.Column("SELECT [Id] || ':' || [SequencialId] || ':' || [ItemId] || ':' || [NpcId] || ':' || [SuccessRate] FROM [Asset].[ItemCraft] ORDER BY [Id];"));
+        Assert.Equal(["1:5001:2:1", "2:5002:1:1"], database.Column("SELECT [Id] || ':' || [ItemId] || ':' || [Amount] || ':' || [ItemCraftId] FROM [Asset].[ItemCraftMaterial] ORDER BY [Id];"));
+        Assert.Equal(["1:5003:2:1"], database.Column("SELECT [Id] || ':' || [ItemId] || ':' || [StatusAmount] || ':' || [RerollAmount] FROM [Asset].[AccessoryRoll];"));
+        Assert.Equal(["1:1:5:10:1", "2:4:1:3:1"], database.Column("SELECT [Id] || ':' || [Type] || ':' || [MinValue] || ':' || [MaxValue] || ':' || [AccessoryRollAssetId] FROM [Asset].[AccessoryRollStatus] ORDER BY [Id];"));
+        Assert.Equal(["1:5004:3", "2:5005:5"], database.Column("SELECT [Id] || ':' || [ItemId] || ':' || [XCrystals] FROM [Asset].[Xai] ORDER BY [Id];"));
+    }
+
+    [Fact]
+    public void Quest_preview_shows_the_table_counts_before_and_after_the_import()
+    {
+        var database = new TestDatabase();
+        database.Execute("INSERT INTO [Asset].[Quest] ([QuestId]) VALUES (1), (2), (3);");
+        database.Execute("INSERT INTO [Asset].[QuestGoal] ([QuestId]) VALUES (1);");
+        using var driver = new FormDriver(FormDriver.Config(FormDriver.FixtureRoot, database.ConnectionString));
+        driver.Select("Quest");
+
+        var before = driver.Press("previewButton");
+        var import = driver.Press("importButton");
+        var after = driver.Press("previewButton");
+
+        Assert.Contains("CurrentQuestCount: 3, CurrentConditionCount: 0, CurrentGoalCount: 1, CurrentRewardCount: 0, CurrentRewardObjectCount: 0, CurrentSupplyCount: 0, CurrentEventCount: 0,", before);
+        Assert.Contains("Quest import complete. Deleted quests 3, conditions 0, goals 1, rewards 0, reward objects 0, supplies 0, events 0. Inserted quests 2, conditions 1, goals 2, rewards 3, reward objects 3, supplies 1, events 1.", import);
+        Assert.Contains("CurrentQuestCount: 2, CurrentConditionCount: 1, CurrentGoalCount: 2, CurrentRewardCount: 3, CurrentRewardObjectCount: 3, CurrentSupplyCount: 1, CurrentEventCount: 1,", after);
+        Assert.Equal(["1:1001:0:90001", "2:1002:1:0"], database.Column("SELECT [Id] || ':' || [QuestId] || ':' || [QuestType] || ':' || [TargetValue] FROM [Asset].[Quest] ORDER BY [Id];"));
+        Assert.Equal(["1:1:1"], database.Column("SELECT [Id] || ':' || [ConditionId] || ':' || [QuestId] FROM [Asset].[QuestCondition];"));
+        Assert.Equal(["1:0:1001:1", "2:3:5001:2"], database.Column("SELECT [Id] || ':' || [GoalType] || ':' || [GoalId] || ':' || [QuestId] FROM [Asset].[QuestGoal] ORDER BY [Id];"));
+        Assert.Equal(["1:0:1", "2:2:1", "3:5:2"], database.Column("SELECT [Id] || ':' || [RewardType] || ':' || [QuestId] FROM [Asset].[QuestReward] ORDER BY [Id];"));
+        Assert.Equal(["1:0:500:1", "2:5002:3:2", "3:9:1:3"], database.Column("SELECT [Id] || ':' || [Reward] || ':' || [Amount] || ':' || [QuestRewardId] FROM [Asset].[QuestRewardObject] ORDER BY [Id];"));
+        Assert.Equal(["1:5001:1:1"], database.Column("SELECT [Id] || ':' || [ItemId] || ':' || [Amount] || ':' || [QuestId] FROM [Asset].[QuestSupply];"));
+        Assert.Equal(["1:7:1"], database.Column("SELECT [Id] || ':' || [EventId] || ':' || [QuestId] FROM [Asset].[QuestEvent];"));
+    }
+
     /// <summary>
     /// The table the import writes last loses a column, so the import fails after it has emptied
     /// and refilled the first table; the rollback must bring that table's old row back.
@@ -138,6 +224,11 @@ public class ImportTests
     [InlineData("DigimonEvo", "[Asset].[Evolution]", "[Asset].[EvolutionStage]")]
     [InlineData("Digimon_Book", "[Asset].[DeckBookInfo]", "[Asset].[DeckBuffOption]")]
     [InlineData("ExtraExchange", "[Asset].[ExtraEvolutionNpc]", "[Asset].[ExtraEvolutionRequired]")]
+    [InlineData("Achieve", "[Asset].[Achievement]", "[Asset].[Achievement]")]
+    [InlineData("Event", "[Asset].[MonthlyEvent]", "[Asset].[TimeEvent]")]
+    [InlineData("InfiniteWar", "[Asset].[ArenaDailyItemRewards]", "[Asset].[ArenaDailyItemReward]")]
+    [InlineData("ItemList", "[Asset].[ItemInfo]", "[Asset].[Xai]")]
+    [InlineData("Quest", "[Asset].[Quest]", "[Asset].[QuestEvent]")]
     public void Import_that_fails_part_way_leaves_the_tables_as_they_were(string profile, string firstTable, string lastTable)
     {
         var database = new TestDatabase();
