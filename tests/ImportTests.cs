@@ -229,10 +229,11 @@ public class ImportTests
     [InlineData("InfiniteWar", "[Asset].[ArenaDailyItemRewards]", "[Asset].[ArenaDailyItemReward]")]
     [InlineData("ItemList", "[Asset].[ItemInfo]", "[Asset].[Xai]")]
     [InlineData("Quest", "[Asset].[Quest]", "[Asset].[QuestEvent]")]
+    [InlineData("MapList", "[Asset].[Map]", "[Asset].[Map]")]
     public void Import_that_fails_part_way_leaves_the_tables_as_they_were(string profile, string firstTable, string lastTable)
     {
         var database = new TestDatabase();
-        database.Execute($"DROP TABLE {lastTable}; CREATE TABLE {lastTable} ([Id] INTEGER PRIMARY KEY);");
+        database.Execute($"DROP TABLE {lastTable}; CREATE TABLE {lastTable} ([Id] INTEGER PRIMARY KEY, [Type] INTEGER);");
         database.Execute($"INSERT INTO {firstTable} ([Id]) VALUES (77);");
 
         var log = database.Import(profile);
