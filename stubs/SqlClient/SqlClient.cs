@@ -106,10 +106,9 @@ namespace Microsoft.Data.SqlClient
         {
             _inner = connection.Inner!.CreateCommand();
             _inner.Transaction = transaction?.Inner;
-            CommandText = commandText;
+            _inner.CommandText = TSql.Translate(commandText);
         }
 
-        public string CommandText { get; set; }
         public SqlParameterCollection Parameters { get; } = new();
 
         public int ExecuteNonQuery()
@@ -130,10 +129,9 @@ namespace Microsoft.Data.SqlClient
 
         public void Dispose() => _inner.Dispose();
 
-        /// <summary>Hands the translated text and the parameters to SQLite; false when nothing is left to run.</summary>
+        /// <summary>Hands the parameters to SQLite; false when the translation left nothing to run.</summary>
         private bool Prepare()
         {
-            _inner.CommandText = TSql.Translate(CommandText);
             _inner.Parameters.Clear();
             foreach (SqlParameter parameter in Parameters)
             {
