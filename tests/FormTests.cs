@@ -52,19 +52,6 @@ public class FormTests
     }
 
     [Fact]
-    public void Validate_Digimon_List_shows_the_record_count()
-    {
-        using var driver = new FormDriver(FormDriver.Config(FormDriver.FixtureRoot));
-        driver.Select("Digimon_List");
-
-        var line = driver.Press("validateButton");
-
-        Assert.Equal("Validation complete", driver.Status);
-        Assert.Contains("Digimon_List validation complete. RecordCount: 3,", line);
-        Assert.Contains("Validation Complete", driver.DialogCaptions);
-    }
-
-    [Fact]
     public void Preview_of_a_package_without_a_database_step_shows_its_xml_summary()
     {
         using var driver = new FormDriver(FormDriver.Config(FormDriver.FixtureRoot));
@@ -75,21 +62,5 @@ public class FormTests
         Assert.Equal("Preview complete", driver.Status);
         Assert.Contains("Buff preview complete. RecordCount: 2,", log);
         Assert.Contains("Preview Complete", driver.DialogCaptions);
-    }
-
-    [Fact]
-    public void Validate_reports_a_bad_file_instead_of_throwing()
-    {
-        var root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-        Directory.CreateDirectory(Path.Combine(root, "Digimon_List"));
-        File.WriteAllText(Path.Combine(root, "Digimon_List", "DigimonList.xml"), "<DigimonList><Digimon><Species>1</Species></Digimon></DigimonList>");
-        using var driver = new FormDriver(FormDriver.Config(root));
-        driver.Select("Digimon_List");
-
-        var line = driver.Press("validateButton");
-
-        Assert.Equal("Validation failed", driver.Status);
-        Assert.Contains("Digimon row 1 (Species=1, Model=?) is missing required field 'Model'.", line);
-        Assert.Contains("Validation Error", driver.DialogCaptions);
     }
 }

@@ -56,6 +56,7 @@ public class ValidateTests
     }
 
     [Theory]
+    [InlineData("Digimon_List", "DigimonList.xml", "<Model>101</Model>", "", "Digimon row 1 (Species=1, Model=?) is missing required field 'Model'.")]
     [InlineData("Monster", "Monster.xml", "<Level>5</Level>", "<Level>256</Level>", "field 'Level' exceeds byte range: '256'.")]
     [InlineData("Buff", "Buff.xml", "BuffTable>", "Buffs>", "Buff.xml root node must be <BuffTable>.")]
     [InlineData("Achieve", "Achieve.xml", "<s_nQuestID>10<", "<s_nQuestID>40000<", "has out-of-range short value in 's_nQuestID': '40000'.")]
