@@ -23,6 +23,8 @@ public class ImportTests
             database.Column("SELECT [Id] || ':' || [Type] || ':' || [SkillId] FROM [Asset].[MonsterSkill] ORDER BY [Id];"));
         Assert.Equal(["1:7001:1001:255:1.24", "2:7002:1001:0:0", "3:7003:1002:0:0"],
             database.Column("SELECT [Id] || ':' || [SkillId] || ':' || [Type] || ':' || [TargetCount] || ':' || [AnimationDelay] FROM [Asset].[MonsterSkillInfo] ORDER BY [Id];"));
+        // The stand-in keeps the identity seed in sqlite_sequence: the next MonsterBaseInfo id follows the highest XML id.
+        Assert.Equal(["1002"], database.Column("SELECT [seq] FROM sqlite_sequence WHERE [name] = 'Asset.MonsterBaseInfo';"));
     }
 
     [Fact]

@@ -32,6 +32,7 @@ namespace XmlTool.Importers
 
             using var con = new SqlConnection(_connectionString);
             con.Open();
+            using var transaction = con.BeginTransaction();
 
             // Descendants matches Buff elements at any depth, not only direct children of the
             // root.
@@ -41,25 +42,26 @@ namespace XmlTool.Importers
 INSERT INTO Buff
 (BuffId, Name, DigimonSkillCode, SkillCode, MinLevel, ConditionLevel, Class, Type, LifeType, TimeType)
 VALUES
-(@BuffId, @Name, @DigimonSkillCode, @SkillCode, @MinLevel, @ConditionLevel, @Class, @Type, @LifeType, @TimeType)", con);
+(@BuffId, @Name, @DigimonSkillCode, @SkillCode, @MinLevel, @ConditionLevel, @Class, @Type, @LifeType, @TimeType)", con, transaction);
 
-                // The explicit casts throw if an element is missing or not an integer, and rows
-                // already inserted stay in the table because there is no transaction.
-                cmd.Parameters.AddWithValue("@BuffId", (int)mob.Element("BuffId"));
+                // The explicit casts throw if an element is missing or not an integer, and the
+                // transaction, left uncommitted, then discards the rows already inserted.
+                cmd.Parameters.AddWithValue("@BuffId", (int)mob.Element("s_dwID"));
                 // A missing Name element becomes an empty string rather than failing the row.
-                cmd.Parameters.AddWithValue("@Name", (string)mob.Element("Name") ?? "");
-                cmd.Parameters.AddWithValue("@DigimonSkillCode", (int)mob.Element("DigimonSkillCode"));
-                cmd.Parameters.AddWithValue("@SkillCode", (int)mob.Element("SkillCode"));
-                cmd.Parameters.AddWithValue("@MinLevel", (int)mob.Element("MinLevel"));
-                cmd.Parameters.AddWithValue("@ConditionLevel", (int)mob.Element("ConditionLevel"));
-                cmd.Parameters.AddWithValue("@Class", (int)mob.Element("Class"));
-                cmd.Parameters.AddWithValue("@Type", (int)mob.Element("Type"));
-                cmd.Parameters.AddWithValue("@LifeType", (int)mob.Element("LifeType"));
-                cmd.Parameters.AddWithValue("@TimeType", (int)mob.Element("TimeType"));
+                cmd.Parameters.AddWithValue("@Name", (string)mob.Element("s_szName") ?? "");
+                cmd.Parameters.AddWithValue("@DigimonSkillCode", (int)mob.Element("s_dwDigimonSkillCode"));
+                cmd.Parameters.AddWithValue("@SkillCode", (int)mob.Element("s_dwSkillCode"));
+                cmd.Parameters.AddWithValue("@MinLevel", (int)mob.Element("s_nMinLv"));
+                cmd.Parameters.AddWithValue("@ConditionLevel", (int)mob.Element("s_nConditionLv"));
+                cmd.Parameters.AddWithValue("@Class", (int)mob.Element("s_nBuffClass"));
+                cmd.Parameters.AddWithValue("@Type", (int)mob.Element("s_nBuffType"));
+                cmd.Parameters.AddWithValue("@LifeType", (int)mob.Element("s_nBuffLifeType"));
+                cmd.Parameters.AddWithValue("@TimeType", (int)mob.Element("s_nBuffTimeType"));
 
                 cmd.ExecuteNonQuery();
             }
 
+            transaction.Commit();
 
         }
     }

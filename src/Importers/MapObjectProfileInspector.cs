@@ -94,10 +94,8 @@ public static class MapObjectProfileInspector
                 var factors = new List<MapObjectFactor>();
                 foreach (var objectElement in objectElements)
                 {
-                    // Numbered by the factors collected so far in this bucket, not by object
-                    // position, so it only equals the object's position while earlier objects have
-                    // exactly one factor each.
-                    var objectContext = $"{recordContext} object {factors.Count + 1}";
+                    // Numbered by the object's one-based position within this bucket.
+                    var objectContext = $"{recordContext} object {objectElements.IndexOf(objectElement) + 1}";
                     // OrderNumber must be present and a valid integer, but its value is discarded.
                     _ = ReadRequiredInt(objectElement, "OrderNumber", objectContext);
                     var factorCount = ReadRequiredInt(objectElement, "FactorCount", objectContext);

@@ -140,6 +140,10 @@ public static class MapRegionAssetImporter
                 insertedMapRegionCount += InsertRegions(connection, transaction, mapRegionListId.Value, group.Regions);
             }
 
+            // Counted before the commit, so a malformed client-only file fails the import and
+            // rolls it back instead of failing after the data is saved.
+            var buffRegionCount = CountElements(mapBuffRegionXmlPath, "BuffRegion");
+            var limitEvoRegionCount = CountElements(mapLimitEvoXmlPath, "LimitEvoRegion");
             transaction.Commit();
 
             return new MapRegionAssetImportSummary
@@ -154,8 +158,8 @@ public static class MapRegionAssetImporter
                 InsertedMapRegionListCount = insertedMapRegionListCount,
                 DeletedMapRegionCount = deletedMapRegionCount,
                 InsertedMapRegionCount = insertedMapRegionCount,
-                BuffRegionCount = CountElements(mapBuffRegionXmlPath, "BuffRegion"),
-                LimitEvoRegionCount = CountElements(mapLimitEvoXmlPath, "LimitEvoRegion")
+                BuffRegionCount = buffRegionCount,
+                LimitEvoRegionCount = limitEvoRegionCount
             };
         }
         catch

@@ -205,10 +205,10 @@ VALUES
                 insertSkillInfoCommand.ExecuteNonQuery();
             }
 
-            // Seeds are set to the row counts, so the next generated value is count + 1. For
-            // MonsterBaseInfo, whose Ids come from the XML, this follows the maximum Id only when
-            // the Ids run 1..count; with 300 monsters the next identity would be 301.
-            ExecuteNonQuery(connection, transaction, $"DBCC CHECKIDENT(N'[Asset].[MonsterBaseInfo]', RESEED, {monsters.Count});");
+            // The skill seeds are set to the row counts, so the next generated value is count + 1.
+            // MonsterBaseInfo's Ids come from the XML, so its seed follows the highest Id instead;
+            // with Ids up to 1002 the next identity is 1003.
+            ExecuteNonQuery(connection, transaction, $"DBCC CHECKIDENT(N'[Asset].[MonsterBaseInfo]', RESEED, {monsters.Max(x => x.Id)});");
             ExecuteNonQuery(connection, transaction, $"DBCC CHECKIDENT(N'[Asset].[MonsterSkill]', RESEED, {skills.Count});");
             ExecuteNonQuery(connection, transaction, $"DBCC CHECKIDENT(N'[Asset].[MonsterSkillInfo]', RESEED, {skills.Count});");
 
