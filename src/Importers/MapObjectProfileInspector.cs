@@ -92,10 +92,12 @@ public static class MapObjectProfileInspector
                 }
 
                 var factors = new List<MapObjectFactor>();
+                var objectIndex = 0;
                 foreach (var objectElement in objectElements)
                 {
                     // Numbered by the object's one-based position within this bucket.
-                    var objectContext = $"{recordContext} object {objectElements.IndexOf(objectElement) + 1}";
+                    objectIndex++;
+                    var objectContext = $"{recordContext} object {objectIndex}";
                     // OrderNumber must be present and a valid integer, but its value is discarded.
                     _ = ReadRequiredInt(objectElement, "OrderNumber", objectContext);
                     var factorCount = ReadRequiredInt(objectElement, "FactorCount", objectContext);
