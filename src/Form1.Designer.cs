@@ -303,8 +303,8 @@ namespace XmlTool
                 string xmlPath,
                 IEnumerable<string> targetTables,
                 IEnumerable<string> notes,
-                bool canImport,
-                bool canReplace,
+                bool supportsValidation,
+                bool supportsImport,
                 string status)
             {
                 Name = name;
@@ -312,8 +312,8 @@ namespace XmlTool
                 XmlPath = xmlPath;
                 TargetTables = targetTables.ToList();
                 Notes = notes.ToList();
-                SupportsValidation = canImport;
-                SupportsImport = canReplace;
+                SupportsValidation = supportsValidation;
+                SupportsImport = supportsImport;
                 StatusText = status;
             }
 

@@ -43,7 +43,7 @@ namespace XmlTool
 				int xmlFileCount = directory.GetFiles("*.xml", SearchOption.AllDirectories).Length;
 				// Singular wording only for exactly one file; 0 and 2 and up use the plural form.
 				string xmlSummary = ((xmlFileCount == 1) ? "1 XML file discovered." : $"{xmlFileCount} XML files discovered.");
-				yield return new ImportProfileViewModel(directory.Name, "XML package discovered for " + directory.Name + ". SQL mapping has not been implemented yet.", directory.Name, new string[1] { "SQL mapping pending" }, new string[4] { xmlSummary, "The XML package is available from BinXmlConverter2 output.", "This profile is listed so we can plan DB mapping package by package.", "Import stays disabled until we confirm the target table design." }, canImport: false, canReplace: false, "Mapping pending");
+				yield return new ImportProfileViewModel(directory.Name, "XML package discovered for " + directory.Name + ". SQL mapping has not been implemented yet.", directory.Name, new string[1] { "SQL mapping pending" }, new string[4] { xmlSummary, "The XML package is available from BinXmlConverter2 output.", "This profile is listed so we can plan DB mapping package by package.", "Import stays disabled until we confirm the target table design." }, supportsValidation: false, supportsImport: false, "Mapping pending");
 			}
 
 			string modelFile = Path.Combine(xmlRoot, "Model.xml");
@@ -53,7 +53,7 @@ namespace XmlTool
 			{
 				// XmlPath here is the file name Model.xml, not a folder, which
 				// ResolveProfileXmlPath handles through PathExists.
-				yield return new ImportProfileViewModel("Model", "Model.dat XML package discovered. SQL mapping has not been implemented yet.", Path.GetFileName(modelFile), new string[1] { "SQL mapping pending" }, new string[3] { "1 XML file discovered.", "Model.dat is visible in the importer for planning.", "Import stays disabled until we confirm whether it belongs in SQL." }, canImport: false, canReplace: false, "Mapping pending");
+				yield return new ImportProfileViewModel("Model", "Model.dat XML package discovered. SQL mapping has not been implemented yet.", Path.GetFileName(modelFile), new string[1] { "SQL mapping pending" }, new string[3] { "1 XML file discovered.", "Model.dat is visible in the importer for planning.", "Import stays disabled until we confirm whether it belongs in SQL." }, supportsValidation: false, supportsImport: false, "Mapping pending");
 			}
 		}
 

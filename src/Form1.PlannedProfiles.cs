@@ -14,9 +14,9 @@ namespace XmlTool
         /// Yields one view model per known exporter package, in a fixed order. Entries are built
         /// lazily, so every enumeration creates new instances. Each call passes, in order: the
         /// package name, a one-line summary, the primary XML path relative to the export root, the
-        /// target tables, the detail notes, the canImport and canReplace flags, and a status label.
-        /// The notes are the only record of why a package maps or is excluded, so keep them in step
-        /// with the flags and targets.
+        /// target tables, the detail notes, the supportsValidation and supportsImport flags, and a
+        /// status label. The notes are the only record of why a package maps or is excluded, so keep
+        /// them in step with the flags and targets.
         /// </summary>
         private static IEnumerable<ImportProfileViewModel> CreateKnownPlannedProfiles()
         {
@@ -36,8 +36,8 @@ namespace XmlTool
                     "Name, comment, icon, point, title, and group display fields do not fit the current server asset schema and are ignored during SQL import.",
                     "Import uses only the safe core fields already expected by the server."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
             // Packages with no file in the path argument (here only the folder name "AddExp") are
@@ -54,8 +54,8 @@ namespace XmlTool
                     "No matching Asset or Character table was found in the current server schema.",
                     "This profile stays visible so the package is documented, but SQL import is intentionally disabled."
                 },
-                canImport: false,
-                canReplace: false,
+                supportsValidation: false,
+                supportsImport: false,
                 status: "Client side only");
 
             // Same client-only shape as AddExp: a folder path, a single no-mapping target, and
@@ -72,8 +72,8 @@ namespace XmlTool
                     "No matching Asset or Character table was found in the current server schema.",
                     "This profile stays visible so the package is documented, but SQL import is intentionally disabled."
                 },
-                canImport: false,
-                canReplace: false,
+                supportsValidation: false,
+                supportsImport: false,
                 status: "Client side only");
 
             // Asset.CashShop appears as a target, yet both flags are false. The notes record the
@@ -94,8 +94,8 @@ namespace XmlTool
                     "Current blocker: 1,879 product names exceed the current EF configuration max length of 30 characters.",
                     "Import stays disabled until we decide whether to extend the server cash shop schema/logic or intentionally import only a reduced subset."
                 },
-                canImport: false,
-                canReplace: false,
+                supportsValidation: false,
+                supportsImport: false,
                 status: "Server update required");
 
             // Client-only entry for the two character-creation files, TamerCreate.xml and
@@ -112,8 +112,8 @@ namespace XmlTool
                     "No matching Asset or Character table was found in the current server schema.",
                     "This profile stays visible so the package is documented, but SQL import is intentionally disabled."
                 },
-                canImport: false,
-                canReplace: false,
+                supportsValidation: false,
+                supportsImport: false,
                 status: "Client side only");
 
             // Client-only entry for the blocked-ID and blocked-chat pattern files. Both flags are
@@ -130,8 +130,8 @@ namespace XmlTool
                     "No matching Asset or Character table was found in the current server schema.",
                     "This profile stays visible so the package is documented, but SQL import is intentionally disabled."
                 },
-                canImport: false,
-                canReplace: false,
+                supportsValidation: false,
+                supportsImport: false,
                 status: "Client side only");
 
             // Client-only entry for the grouped exchange item data. Both flags are false and the
@@ -147,8 +147,8 @@ namespace XmlTool
                     "No matching Asset or Character table was found in the current server schema.",
                     "This profile stays visible so the package is documented, but SQL import is intentionally disabled."
                 },
-                canImport: false,
-                canReplace: false,
+                supportsValidation: false,
+                supportsImport: false,
                 status: "Client side only");
 
             // The notes commit this import to two rules. First, the three evolution tables are
@@ -170,8 +170,8 @@ namespace XmlTool
                     "This profile replaces the three evolution asset tables inside one transaction.",
                     "Identity values are rebuilt in XML order so line and stage relationships stay consistent after replace."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
             // The target list mixes three importable tables with two client-only files. The notes
@@ -195,8 +195,8 @@ namespace XmlTool
                     "EncyclopediaException.xml and DeckComposition.xml stay client-side only in the current server schema.",
                     "This profile replaces Asset.DeckBookInfo, Asset.DeckBuff, and Asset.DeckBuffOption inside one transaction."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
             // Client-only entry. Besides the missing table, the notes also record that no server
@@ -213,8 +213,8 @@ namespace XmlTool
                     "No active server DTO/model/repository mapping was found for a DigimonParcel package.",
                     "This profile stays visible so the package is documented, but SQL import is intentionally disabled."
                 },
-                canImport: false,
-                canReplace: false,
+                supportsValidation: false,
+                supportsImport: false,
                 status: "Client side only");
 
             // Client-only entry for the item-to-effect-path lookup. Both flags are false and the
@@ -230,8 +230,8 @@ namespace XmlTool
                     "No matching Asset or Character table was found in the current server schema.",
                     "This profile stays visible so the package is documented, but SQL import is intentionally disabled."
                 },
-                canImport: false,
-                canReplace: false,
+                supportsValidation: false,
+                supportsImport: false,
                 status: "Client side only");
 
             // The path points at EvolutionBaseApply.xml, but the notes also cover
@@ -257,8 +257,8 @@ namespace XmlTool
                     "DigimonBaseInfo.xml refreshes matching level rows in Asset.DigimonLevelStatus; Asset.DigimonBaseInfo remains owned by Digimon_List.",
                     "This profile refreshes only matching tamer/digimon status types from XML so custom server-only tamer models are preserved."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
             // Only MonthlyEvent.xml and Event.xml are imported; four other files are client-only
@@ -284,8 +284,8 @@ namespace XmlTool
                     "Extra Event.xml reward groups are ignored until the server reward flow is extended beyond rewards 0 to 3.",
                     "Client-side/hot-time only for now: AttendenceTime.xml, MensalEvent.xml, TimeEvent.xml, and Event100Days.xml."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
             // All three Gotcha tables are listed as targets, but both flags are false. The notes
@@ -311,8 +311,8 @@ namespace XmlTool
                     "GotchaItems.xml contains 31 item groups, and the exported XML does not expose a safe direct linkage from those groups back to the duplicated machine rows.",
                     "Import stays disabled until we decide how to model multi-row-per-NPC machines or extend the server/runtime to support the richer client package safely."
                 },
-                canImport: false,
-                canReplace: false,
+                supportsValidation: false,
+                supportsImport: false,
                 status: "Server update required");
 
             // Only the DailyReward.xml slice is imported; four other files are client-only
@@ -340,8 +340,8 @@ namespace XmlTool
                     "StageInfo.xml, SummonMonster.xml, RankReward.xml, and AwardNpc.xml stay client-side only for now because the current server schema/runtime does not consume those slices directly.",
                     "This profile imports only the safe arena daily reward slice until we design the rest of InfiniteWar properly."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
             // Four of the package's files feed six tables; the thirteen other ItemList files are
@@ -372,8 +372,8 @@ namespace XmlTool
                     "Client-only for now: ItemCoolTime.xml, ItemDisplay.xml, ItemExchange.xml, ItemLook.xml, ItemRank.xml, ItemRankEffectList.xml, ItemTap.xml, ItemTypeName.xml, ElementItem.xml, ElementItem1.xml, AcessorysEnchant.xml, ItemMakingGroupList.xml, and ServerItemList.xml.",
                     "This profile imports only the safe server-used slices that already match the current asset schema."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
             // Name comes from s_szMapDiscript, and Type is always written as 0 because the XML has
@@ -395,8 +395,8 @@ namespace XmlTool
                     "Type is defaulted to 0 because MapList.xml does not contain a matching server map-type field.",
                     "Client-side only in XML: map path, background sound, dimensions, fatigue settings, camera settings, and Korean/secondary description text."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
             // Each spawn's s_nCount becomes that many separate Config.Mob and Config.MobLocation
@@ -424,8 +424,8 @@ namespace XmlTool
                     "Drop, bits, and exp rewards are cloned from the existing reward template for each monster type before the old rows are replaced.",
                     "Monster types without an existing Config.Mob template get empty drop shells and zero exp rows."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
             // The notes describe a merge-insert rather than a replace, because shop and portal
@@ -447,8 +447,8 @@ namespace XmlTool
                     "The unsigned sentinel map value 4294967295 is treated as invalid/no-map and ignored.",
                     "Client placement fields X, Y, and Rotation stay XML-only because the current SQL table has no matching columns."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
             // The import is a sync, not a full replace: XML portal ids are updated or inserted,
@@ -471,12 +471,12 @@ namespace XmlTool
                     "Rows with destination map 0 are ignored because they are not usable server warp targets.",
                     "Source coordinates, radii, destination radius, view target, and client-only portal presentation fields stay XML-only because Asset.Portal has no matching columns."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
-            // This entry has canImport true and canReplace false under a "Client side only"
-            // status. The notes tie that combination to validation and preview only, with no SQL
+            // This entry has supportsValidation true and supportsImport false under a "Client side
+            // only" status. The notes tie that combination to validation and preview only, with no SQL
             // target. The same pattern repeats in the entries that follow.
             yield return new ImportProfileViewModel(
                 "MapObject",
@@ -494,8 +494,8 @@ namespace XmlTool
                     "Import stays disabled to avoid inventing fake fields or unsafe schema guesses.",
                     "If the server later implements map-object logic, this XML can be mapped to the new table design."
                 },
-                canImport: true,
-                canReplace: false,
+                supportsValidation: true,
+                supportsImport: false,
                 status: "Client side only");
 
             // The notes list the fixed nested row counts the validation checks: 6 grade rows per
@@ -517,8 +517,8 @@ namespace XmlTool
                     "Import stays disabled to avoid inventing fake SQL fields or pushing client-only UI collection data into unrelated DeckBook tables.",
                     "If the server later implements Seal Master gameplay, these XML files can be mapped to the new schema."
                 },
-                canImport: true,
-                canReplace: false,
+                supportsValidation: true,
+                supportsImport: false,
                 status: "Client side only");
 
             // The notes give the expected matrix shapes: 11 nature rows with 11 values each (121
@@ -541,8 +541,8 @@ namespace XmlTool
                     "No matching Asset or Config table exists for these matrices in the current schema.",
                     "Validation and preview are enabled for documentation; import stays disabled until/unless the server is redesigned to load this data dynamically."
                 },
-                canImport: true,
-                canReplace: false,
+                supportsValidation: true,
+                supportsImport: false,
                 status: "Client side only");
 
             // The notes give the expected row counts: 5 attribute placement rows and 11 element
@@ -563,8 +563,8 @@ namespace XmlTool
                     "The current server stores gameplay attribute/element ids on Asset.DigimonBaseInfo and Asset.MonsterBaseInfo and uses enums/helpers for advantage logic.",
                     "Validation and preview are enabled for documentation; import stays disabled because this data belongs to the client UI."
                 },
-                canImport: true,
-                canReplace: false,
+                supportsValidation: true,
+                supportsImport: false,
                 status: "Client side only");
 
             // Asset.Npc identity ids are kept, and only the child item and portal rows are
@@ -593,8 +593,8 @@ namespace XmlTool
                     "Import preserves Asset.Npc identity ids and only rebuilds child item/portal rows for NPCs present in Npc.xml.",
                     "Ignored on SQL import: NPC name, pen name, talk text, model id, move/type/display flags, ModelInfo.xml, and NpcEvent.xml because the current server schema has no matching destination."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
             // The notes describe the package as one PassiveType row with an empty Entries list.
@@ -614,8 +614,8 @@ namespace XmlTool
                     "Passive ability gameplay effects appear to be represented through existing Buff, ItemInfo, and SkillInfo data instead.",
                     "Validation and preview are enabled for documentation; import stays disabled to avoid fake SQL fields."
                 },
-                canImport: true,
-                canReplace: false,
+                supportsValidation: true,
+                supportsImport: false,
                 status: "Client side only");
 
             // The notes map each nested Quest.xml collection to one of seven Asset tables.
@@ -643,8 +643,8 @@ namespace XmlTool
                     "Client-only text/layout fields such as title/body/helper/process/completion text, model ids, tool positions, active flags, and start-target UI data stay in XML.",
                     "Reward type 3 rows are preserved in SQL for XML fidelity, but the current server reward switch only actively grants types 0 money, 1 experience, and 2 item."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
             // The only status in this list that is "No import required". The notes say the data's
@@ -667,8 +667,8 @@ namespace XmlTool
                     "Quest, container, scan, arena, and drop reward tables have different ownership/foreign-key shapes and are not safe targets.",
                     "Validation and preview stay enabled for documentation. If a future Reward.xml contains active schedule rows, it will need a dedicated scheduled reward table and server runtime."
                 },
-                canImport: true,
-                canReplace: false,
+                supportsValidation: true,
+                supportsImport: false,
                 status: "No import required");
 
             // Status is "Server update required" with replace off. The single target string names
@@ -690,8 +690,8 @@ namespace XmlTool
                     "No matching Asset.Ride or Config.Ride table exists in the current database schema.",
                     "Validation and preview are enabled for documentation; import stays disabled until dedicated server tables/loaders and packet validation are designed."
                 },
-                canImport: true,
-                canReplace: false,
+                supportsValidation: true,
+                supportsImport: false,
                 status: "Server update required");
 
             // Chance is s_nInvoke_Rate divided by 100; for example, 2500 gives 25. The notes say
@@ -711,8 +711,8 @@ namespace XmlTool
                     "Invalid invoke-rate padding values are clamped to chance 0 instead of becoming always-active effects.",
                     "s_nMemorySkill is preserved in XML but not imported because the current Asset.SkillInfo.MemoryChips column is tinyint and the server does not consume it."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
             // The notes cap scene actions at 5 target references each. This is validation and
@@ -733,8 +733,8 @@ namespace XmlTool
                     "No matching Scene/Cutscene asset, config, or character table was found in the current server source/schema.",
                     "Validation and preview are enabled for documentation; import stays disabled to avoid inventing fake SQL fields for client presentation data."
                 },
-                canImport: true,
-                canReplace: false,
+                supportsValidation: true,
+                supportsImport: false,
                 status: "Client side only");
 
             // The notes say the current dump is an empty ServerTransferTable with zero rows. They
@@ -755,8 +755,8 @@ namespace XmlTool
                     "No matching transfer-rule table or server runtime usage was found in the current source/schema.",
                     "Validation and preview are enabled for documentation; import stays disabled because there is no data and no safe SQL target."
                 },
-                canImport: true,
-                canReplace: false,
+                supportsValidation: true,
+                supportsImport: false,
                 status: "Client side only");
 
             // The target list combines a server-update-required entry with a client display-text
@@ -782,8 +782,8 @@ namespace XmlTool
                     "Validation checks referenced digimon/item ids against Asset.DigimonBaseInfo and Asset.ItemInfo so a later server-table import can be designed from clean data.",
                     "Validation and preview are enabled for documentation; import stays disabled until dedicated server tables/loaders are designed."
                 },
-                canImport: true,
-                canReplace: false,
+                supportsValidation: true,
+                supportsImport: false,
                 status: "Server update required");
 
             // Client-only dialogue and tip data from five files, validated and previewed only,
@@ -804,8 +804,8 @@ namespace XmlTool
                     "The C# server source only references TalkToNpc as a quest-goal progress type; it does not load or query Talk.bin data.",
                     "Validation and preview are enabled for documentation; import stays disabled because this is client UI/string data."
                 },
-                canImport: true,
-                canReplace: false,
+                supportsValidation: true,
+                supportsImport: false,
                 status: "Client side only");
 
             // The notes say whitespace on Text elements is preserved because the strings can carry
@@ -827,8 +827,8 @@ namespace XmlTool
                     "The C# server source does not load this text package.",
                     "Validation and preview are enabled for documentation; import stays disabled because this is client UI string data."
                 },
-                canImport: true,
-                canReplace: false,
+                supportsValidation: true,
+                supportsImport: false,
                 status: "Client side only");
 
             // The notes say Index is derived from row order and used when rebuilding the BIN.
@@ -849,8 +849,8 @@ namespace XmlTool
                     "The C# server has client-option/tutorial flags and tutorial quest type behavior, but those are runtime state and quest metadata, not this text package.",
                     "Validation and preview are enabled for documentation; import stays disabled because this is client tutorial UI/text data."
                 },
-                canImport: true,
-                canReplace: false,
+                supportsValidation: true,
+                supportsImport: false,
                 status: "Client side only");
 
             // Client-only recharge configuration across three linked files, validated and
@@ -873,8 +873,8 @@ namespace XmlTool
                     "The C# server source only sends a stub TimeRecharge result packet and does not load these config rows.",
                     "Validation and preview are enabled for documentation; import stays disabled because this is client equipment-recharge config."
                 },
-                canImport: true,
-                canReplace: false,
+                supportsValidation: true,
+                supportsImport: false,
                 status: "Client side only");
 
             // Client-only weather data nested as group, weather and element rows, validated and
@@ -896,8 +896,8 @@ namespace XmlTool
                     "The C# server source does not load this package.",
                     "Validation and preview are enabled for documentation; import stays disabled because this is client map weather presentation/config data."
                 },
-                canImport: true,
-                canReplace: false,
+                supportsValidation: true,
+                supportsImport: false,
                 status: "Client side only");
 
             // The notes point out that Asset.Map does not match this UI layout package, so it is
@@ -919,8 +919,8 @@ namespace XmlTool
                     "No matching WorldMap/AreaMap table or column was found in the live TELRETOR database metadata.",
                     "Validation and preview are enabled for documentation; import stays disabled because this is client world-map UI data."
                 },
-                canImport: true,
-                canReplace: false,
+                supportsValidation: true,
+                supportsImport: false,
                 status: "Client side only");
 
             // The import is a targeted merge-replace: only maps present in the XML are touched,
@@ -945,8 +945,8 @@ namespace XmlTool
                     "Region names are cleaned from the readable ASCII prefix because the client XML contains trailing corrupted DB-helper text.",
                     "Ignored on SQL import: radius, Korean/secondary text, BG sound, fatigue fields, MapBuffRegion.xml, and MapLimitEvo.xml."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
             // The five extra evolution tables are replaced inside one transaction. The notes map
@@ -972,8 +972,8 @@ namespace XmlTool
                     "Ignored on SQL import: client-only unknown/count bookkeeping fields such as Unknow, Unknow1, ItemCount, and MaterialCount.",
                     "This profile replaces the five extra evolution asset tables inside one transaction."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
         }
     }

@@ -72,8 +72,8 @@ namespace XmlTool
                     "Saved Digimon/evolution references to types missing from DigimonList.xml are removed before replace.",
                     "Identity values are rebuilt in XML order so the table stays consistent after replace."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
             yield return new ImportProfileViewModel(
@@ -93,8 +93,8 @@ namespace XmlTool
                     "MonsterHit.xml stays client-only because there is no matching Asset hit table.",
                     "MonsterSkillTerms.xml stays client-only for now because there is no matching Asset terms/range table."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
 
             yield return new ImportProfileViewModel(
@@ -109,8 +109,8 @@ namespace XmlTool
                     "This profile replaces Asset.Buff inside one transaction.",
                     "Identity values are rebuilt in XML order so the table stays consistent after replace."
                 },
-                canImport: true,
-                canReplace: true,
+                supportsValidation: true,
+                supportsImport: true,
                 status: "Ready");
         }
     }
