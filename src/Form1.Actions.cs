@@ -70,7 +70,7 @@ public partial class Form1
 				// One call replaces Asset.DigimonBaseInfo and also removes saved Digimon,
 				// evolution and encyclopedia rows that point at types missing from the XML. The
 				// three DeletedInvalid counts report those removals.
-				var summary = XmlTool.Importers.DigimonBaseInfoImporter.ImportReplace(_config.ConnectionString, xmlPath);
+				var summary = DigimonBaseInfoImporter.ImportReplace(_config.ConnectionString, xmlPath);
 				statusValueLabel.Text = "Import complete";
 				// The log line and the message box read the same summary, so the two always report
 				// the same counts.
@@ -116,7 +116,7 @@ public partial class Form1
 				AppendLog("Starting Monster package replace import.");
 				// One call covers the base, skill and skill-info tables, so the three deleted and
 				// three inserted counts all come from the same run.
-				var summary = XmlTool.Importers.MonsterPackageImporter.ImportReplace(_config.ConnectionString, xmlPath, skillXmlPath);
+				var summary = MonsterPackageImporter.ImportReplace(_config.ConnectionString, xmlPath, skillXmlPath);
 				statusValueLabel.Text = "Import complete";
 				AppendLog($"Monster import complete. Deleted base {summary.DeletedMonsterBaseInfoCount}, skill {summary.DeletedMonsterSkillCount}, skill info {summary.DeletedMonsterSkillInfoCount}. Inserted base {summary.InsertedMonsterBaseInfoCount}, skill {summary.InsertedMonsterSkillCount}, skill info {summary.InsertedMonsterSkillInfoCount}.");
 				MessageBox.Show($"Import completed successfully.\n\nDeleted base rows: {summary.DeletedMonsterBaseInfoCount}\nDeleted skill rows: {summary.DeletedMonsterSkillCount}\nDeleted skill info rows: {summary.DeletedMonsterSkillInfoCount}\nInserted base rows: {summary.InsertedMonsterBaseInfoCount}\nInserted skill rows: {summary.InsertedMonsterSkillCount}\nInserted skill info rows: {summary.InsertedMonsterSkillInfoCount}", "Import Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -152,7 +152,7 @@ public partial class Form1
 				AppendLog("Starting Buff replace import.");
 				// Only DeletedCount and InsertedCount are reported for Buff. The client-only
 				// fields named in the prompt have no count in the summary.
-				var summary = XmlTool.Importers.BuffAssetImporter.ImportReplace(_config.ConnectionString, xmlPath);
+				var summary = BuffAssetImporter.ImportReplace(_config.ConnectionString, xmlPath);
 				statusValueLabel.Text = "Import complete";
 				AppendLog($"Buff import complete. Deleted {summary.DeletedCount}, inserted {summary.InsertedCount}.");
 				MessageBox.Show($"Import completed successfully.\n\nDeleted rows: {summary.DeletedCount}\nInserted rows: {summary.InsertedCount}\nTarget: Asset.Buff", "Import Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -189,7 +189,7 @@ public partial class Form1
 			{
 				statusValueLabel.Text = "Import running";
 				AppendLog("Starting Achieve replace import.");
-				var summary = XmlTool.Importers.AchievementAssetImporter.ImportReplace(_config.ConnectionString, xmlPath, headerXmlPath);
+				var summary = AchievementAssetImporter.ImportReplace(_config.ConnectionString, xmlPath, headerXmlPath);
 				statusValueLabel.Text = "Import complete";
 				// HeaderRecordCount counts header rows that were read and left out. It is not a
 				// count of rows written.
@@ -231,7 +231,7 @@ public partial class Form1
 				AppendLog("Starting DigimonEvo replace import.");
 				// Evolution, line and stage tables are replaced in one call, and the summary
 				// carries a delete and an insert count for each table.
-				var summary = XmlTool.Importers.DigimonEvolutionAssetImporter.ImportReplace(_config.ConnectionString, xmlPath, battleEvoXmlPath);
+				var summary = DigimonEvolutionAssetImporter.ImportReplace(_config.ConnectionString, xmlPath, battleEvoXmlPath);
 				statusValueLabel.Text = "Import complete";
 				AppendLog($"DigimonEvo import complete. Deleted evolution {summary.DeletedEvolutionCount}, line {summary.DeletedEvolutionLineCount}, stage {summary.DeletedEvolutionStageCount}. Inserted evolution {summary.InsertedEvolutionCount}, line {summary.InsertedEvolutionLineCount}, stage {summary.InsertedEvolutionStageCount}. BattleEvo rows left client-side: {summary.BattleEvolutionRecordCount}.");
 				MessageBox.Show($"Import completed successfully.\n\nDeleted evolution rows: {summary.DeletedEvolutionCount}\nDeleted evolution line rows: {summary.DeletedEvolutionLineCount}\nDeleted evolution stage rows: {summary.DeletedEvolutionStageCount}\nInserted evolution rows: {summary.InsertedEvolutionCount}\nInserted evolution line rows: {summary.InsertedEvolutionLineCount}\nInserted evolution stage rows: {summary.InsertedEvolutionStageCount}\nClient-only BattleEvo rows ignored: {summary.BattleEvolutionRecordCount}\nTargets: Asset.Evolution, Asset.EvolutionLine, Asset.EvolutionStage", "Import Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -273,7 +273,7 @@ public partial class Form1
 				AppendLog("Starting Digimon_Book replace import.");
 				// The prompt above tells the user that the importer adds a synthetic 'None'
 				// DeckBookInfo row. That extra row is included in InsertedDeckBookInfoCount.
-				var summary = XmlTool.Importers.DigimonBookAssetImporter.ImportReplace(_config.ConnectionString, xmlPath, deckOptionXmlPath, encyclopediaExceptionXmlPath, deckCompositionXmlPath);
+				var summary = DigimonBookAssetImporter.ImportReplace(_config.ConnectionString, xmlPath, deckOptionXmlPath, encyclopediaExceptionXmlPath, deckCompositionXmlPath);
 				statusValueLabel.Text = "Import complete";
 				AppendLog($"Digimon_Book import complete. Deleted DeckBookInfo {summary.DeletedDeckBookInfoCount}, DeckBuff {summary.DeletedDeckBuffCount}, DeckBuffOption {summary.DeletedDeckBuffOptionCount}. Inserted DeckBookInfo {summary.InsertedDeckBookInfoCount}, DeckBuff {summary.InsertedDeckBuffCount}, DeckBuffOption {summary.InsertedDeckBuffOptionCount}. Client-only EncyclopediaException rows: {summary.EncyclopediaExceptionRecordCount}, DeckComposition rows: {summary.DeckCompositionRecordCount}.");
 				MessageBox.Show($"Import completed successfully.\n\nDeleted DeckBookInfo rows: {summary.DeletedDeckBookInfoCount}\nDeleted DeckBuff rows: {summary.DeletedDeckBuffCount}\nDeleted DeckBuffOption rows: {summary.DeletedDeckBuffOptionCount}\nInserted DeckBookInfo rows: {summary.InsertedDeckBookInfoCount}\nInserted DeckBuff rows: {summary.InsertedDeckBuffCount}\nInserted DeckBuffOption rows: {summary.InsertedDeckBuffOptionCount}\nClient-only EncyclopediaException rows ignored: {summary.EncyclopediaExceptionRecordCount}\nClient-only DeckComposition rows ignored: {summary.DeckCompositionRecordCount}\nTargets: Asset.DeckBookInfo, Asset.DeckBuff, Asset.DeckBuffOption", "Import Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -313,7 +313,7 @@ public partial class Form1
 				// Besides StatusApply, this call refreshes the tamer base, tamer level and Digimon
 				// level status tables. Each of those has its own delete and insert count in the
 				// summary.
-				var summary = XmlTool.Importers.DMBaseStatusApplyImporter.ImportReplace(_config.ConnectionString, xmlPath);
+				var summary = DMBaseStatusApplyImporter.ImportReplace(_config.ConnectionString, xmlPath);
 				statusValueLabel.Text = "Import complete";
 				AppendLog($"DMBase import complete. StatusApply deleted {summary.DeletedCount}, inserted {summary.InsertedCount}. Tamer base deleted {summary.DeletedTamerBaseStatusCount}, inserted {summary.InsertedTamerBaseStatusCount}. Tamer level deleted {summary.DeletedTamerLevelStatusCount}, inserted {summary.InsertedTamerLevelStatusCount}. Digimon level deleted {summary.DeletedDigimonLevelStatusCount}, inserted {summary.InsertedDigimonLevelStatusCount}.");
 				MessageBox.Show($"Import completed successfully.\n\nDeleted StatusApply rows: {summary.DeletedCount}\nInserted StatusApply rows: {summary.InsertedCount}\nDeleted tamer base rows: {summary.DeletedTamerBaseStatusCount}\nInserted tamer base rows: {summary.InsertedTamerBaseStatusCount}\nDeleted tamer level rows: {summary.DeletedTamerLevelStatusCount}\nInserted tamer level rows: {summary.InsertedTamerLevelStatusCount}\nDeleted digimon level rows: {summary.DeletedDigimonLevelStatusCount}\nInserted digimon level rows: {summary.InsertedDigimonLevelStatusCount}\nTargets: Asset.StatusApply, Asset.CharacterBaseStatus, Asset.CharacterLevelStatus, Asset.DigimonLevelStatus\nImported XML: EvolutionBaseApply.xml, TamerBaseInfo.xml, DigimonBaseInfo.xml", "Import Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -349,7 +349,7 @@ public partial class Form1
 			{
 				statusValueLabel.Text = "Import running";
 				AppendLog("Starting Event replace import for Asset.MonthlyEvent and Asset.TimeEvent.");
-				var summary = XmlTool.Importers.EventAssetImporter.ImportReplace(_config.ConnectionString, xmlPath);
+				var summary = EventAssetImporter.ImportReplace(_config.ConnectionString, xmlPath);
 				statusValueLabel.Text = "Import complete";
 				AppendLog($"Event import complete. Deleted monthly {summary.DeletedMonthlyCount}, time reward {summary.DeletedTimeRewardCount}. Inserted monthly {summary.InsertedMonthlyCount}, time reward {summary.InsertedTimeRewardCount}.");
 				// IgnoredTimeRewardGroupCount appears only in the message box, not in the log line
@@ -388,7 +388,7 @@ public partial class Form1
 				AppendLog("Starting ExtraExchange replace import.");
 				// Five Extra Evolution tables are replaced in one call, and each one reports its
 				// own delete and insert count.
-				var summary = XmlTool.Importers.ExtraEvolutionAssetImporter.ImportReplace(_config.ConnectionString, xmlPath);
+				var summary = ExtraEvolutionAssetImporter.ImportReplace(_config.ConnectionString, xmlPath);
 				statusValueLabel.Text = "Import complete";
 				AppendLog($"ExtraExchange import complete. Deleted npc {summary.DeletedNpcCount}, info {summary.DeletedInformationCount}, evolution {summary.DeletedEvolutionCount}, material {summary.DeletedMaterialCount}, required {summary.DeletedRequiredCount}. Inserted npc {summary.InsertedNpcCount}, info {summary.InsertedInformationCount}, evolution {summary.InsertedEvolutionCount}, material {summary.InsertedMaterialCount}, required {summary.InsertedRequiredCount}.");
 				MessageBox.Show($"Import completed successfully.\n\nDeleted NPC rows: {summary.DeletedNpcCount}\nDeleted info rows: {summary.DeletedInformationCount}\nDeleted evolution rows: {summary.DeletedEvolutionCount}\nDeleted material rows: {summary.DeletedMaterialCount}\nDeleted required rows: {summary.DeletedRequiredCount}\nInserted NPC rows: {summary.InsertedNpcCount}\nInserted info rows: {summary.InsertedInformationCount}\nInserted evolution rows: {summary.InsertedEvolutionCount}\nInserted material rows: {summary.InsertedMaterialCount}\nInserted required rows: {summary.InsertedRequiredCount}\nTargets: Asset.ExtraEvolutionNpc, Asset.ExtraEvolutionInformation, Asset.ExtraEvolution, Asset.ExtraEvolutionMaterial, Asset.ExtraEvolutionRequired", "Import Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -425,7 +425,7 @@ public partial class Form1
 				// Per the prompt, only DailyReward.xml is read. The summary reports groups, for
 				// ArenaDailyItemRewards, separately from the reward rows, for
 				// ArenaDailyItemReward.
-				var summary = XmlTool.Importers.InfiniteWarArenaDailyImporter.ImportReplace(_config.ConnectionString, xmlPath);
+				var summary = InfiniteWarArenaDailyImporter.ImportReplace(_config.ConnectionString, xmlPath);
 				statusValueLabel.Text = "Import complete";
 				AppendLog($"InfiniteWar import complete. Deleted groups {summary.DeletedDailyRewardGroupCount}, reward rows {summary.DeletedDailyRewardItemCount}. Inserted groups {summary.InsertedDailyRewardGroupCount}, reward rows {summary.InsertedDailyRewardItemCount}.");
 				MessageBox.Show($"Import completed successfully.\n\nDeleted daily reward groups: {summary.DeletedDailyRewardGroupCount}\nDeleted daily reward rows: {summary.DeletedDailyRewardItemCount}\nInserted daily reward groups: {summary.InsertedDailyRewardGroupCount}\nInserted daily reward rows: {summary.InsertedDailyRewardItemCount}\nTargets: Asset.ArenaDailyItemRewards, Asset.ArenaDailyItemReward\nImported XML: DailyReward.xml", "Import Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -464,7 +464,7 @@ public partial class Form1
 			{
 				statusValueLabel.Text = "Import running";
 				AppendLog("Starting ItemList replace import.");
-				var summary = XmlTool.Importers.ItemListAssetImporter.ImportReplace(_config.ConnectionString, xmlPath, makingXmlPath, accessoryXmlPath, xaiXmlPath);
+				var summary = ItemListAssetImporter.ImportReplace(_config.ConnectionString, xmlPath, makingXmlPath, accessoryXmlPath, xaiXmlPath);
 				statusValueLabel.Text = "Import complete";
 				AppendLog($"ItemList import complete. Deleted ItemInfo {summary.DeletedItemInfoCount}, ItemCraft {summary.DeletedItemCraftCount}, ItemCraftMaterial {summary.DeletedItemCraftMaterialCount}, AccessoryRoll {summary.DeletedAccessoryRollCount}, AccessoryRollStatus {summary.DeletedAccessoryRollStatusCount}, Xai {summary.DeletedXaiCount}. Inserted ItemInfo {summary.InsertedItemInfoCount}, ItemCraft {summary.InsertedItemCraftCount}, ItemCraftMaterial {summary.InsertedItemCraftMaterialCount}, AccessoryRoll {summary.InsertedAccessoryRollCount}, AccessoryRollStatus {summary.InsertedAccessoryRollStatusCount}, Xai {summary.InsertedXaiCount}.");
 				MessageBox.Show($"Import completed successfully.\n\nDeleted ItemInfo rows: {summary.DeletedItemInfoCount}\nDeleted ItemCraft rows: {summary.DeletedItemCraftCount}\nDeleted ItemCraftMaterial rows: {summary.DeletedItemCraftMaterialCount}\nDeleted AccessoryRoll rows: {summary.DeletedAccessoryRollCount}\nDeleted AccessoryRollStatus rows: {summary.DeletedAccessoryRollStatusCount}\nDeleted Xai rows: {summary.DeletedXaiCount}\nInserted ItemInfo rows: {summary.InsertedItemInfoCount}\nInserted ItemCraft rows: {summary.InsertedItemCraftCount}\nInserted ItemCraftMaterial rows: {summary.InsertedItemCraftMaterialCount}\nInserted AccessoryRoll rows: {summary.InsertedAccessoryRollCount}\nInserted AccessoryRollStatus rows: {summary.InsertedAccessoryRollStatusCount}\nInserted Xai rows: {summary.InsertedXaiCount}\nTargets: Asset.ItemInfo, Asset.ItemCraft, Asset.ItemCraftMaterial, Asset.AccessoryRoll, Asset.AccessoryRollStatus, Asset.Xai", "Import Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -472,9 +472,7 @@ public partial class Form1
 			catch (Exception ex)
 			{
 				statusValueLabel.Text = "Import failed";
-				// This line uses string concatenation where the other branches use interpolation;
-				// the logged text is the same either way.
-				AppendLog("ItemList import failed: " + ex.Message);
+				AppendLog($"ItemList import failed: {ex.Message}");
 				MessageBox.Show(ex.Message, "Import Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 
@@ -502,7 +500,7 @@ public partial class Form1
 				AppendLog("Starting MapList replace import.");
 				// Per the prompt, only Asset.Map is replaced. Path, sound, size, fatigue and
 				// camera settings from MapList.xml are not stored.
-				var summary = XmlTool.Importers.MapAssetImporter.ImportReplace(_config.ConnectionString, xmlPath);
+				var summary = MapAssetImporter.ImportReplace(_config.ConnectionString, xmlPath);
 				statusValueLabel.Text = "Import complete";
 				AppendLog($"MapList import complete. Deleted {summary.DeletedCount}, inserted {summary.InsertedCount} into Asset.Map.");
 				MessageBox.Show($"Import completed successfully.\n\nDeleted rows: {summary.DeletedCount}\nInserted rows: {summary.InsertedCount}\nTarget: Asset.Map", "Import Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -540,7 +538,7 @@ public partial class Form1
 				// Asset.MonsterBaseInfo and clones rewards from existing templates, so Monster
 				// should be imported before MapMonsterList. A type with no template gets empty
 				// drop shells and zero exp rows, counted in MissingRewardTemplateTypeCount.
-				var summary = XmlTool.Importers.MapMonsterListConfigImporter.ImportReplace(_config.ConnectionString, xmlPath);
+				var summary = MapMonsterListConfigImporter.ImportReplace(_config.ConnectionString, xmlPath);
 				statusValueLabel.Text = "Import complete";
 				// Only inserted counts are logged here; the Deleted counts appear only in the
 				// message box below.
@@ -579,7 +577,7 @@ public partial class Form1
 				// This is ImportMerge, not ImportReplace. Rows are only inserted and nothing is
 				// deleted, so existing Asset.Npc identity values and their shop and portal
 				// children stay as they are.
-				var summary = XmlTool.Importers.MapNpcAssetImporter.ImportMerge(_config.ConnectionString, xmlPath);
+				var summary = MapNpcAssetImporter.ImportMerge(_config.ConnectionString, xmlPath);
 				statusValueLabel.Text = "Import complete";
 				// ExistingMatchCount counts XML rows that were already present and left unchanged.
 				// IgnoredInvalidMapCount counts XML rows skipped as invalid or sentinel map rows.
@@ -618,7 +616,7 @@ public partial class Form1
 				// ImportSync updates existing portal ids and inserts missing ones, but never
 				// deletes. Rows that exist only in the database are kept and counted, and rows
 				// with destination map 0 are skipped.
-				var summary = XmlTool.Importers.MapPortalAssetImporter.ImportSync(_config.ConnectionString, xmlPath);
+				var summary = MapPortalAssetImporter.ImportSync(_config.ConnectionString, xmlPath);
 				statusValueLabel.Text = "Import complete";
 				// The log leaves out the ignored-destination and XML row counts; only the message
 				// box shows them.
@@ -661,7 +659,7 @@ public partial class Form1
 				// Npc rows are inserted only when missing, so identity ids are kept. Child item
 				// and portal rows are deleted and rebuilt only for NPCs present in Npc.xml;
 				// children of other NPCs are not touched.
-				var summary = XmlTool.Importers.NpcPackageImporter.ImportSync(_config.ConnectionString, xmlPath, modelInfoXmlPath, npcEventXmlPath);
+				var summary = NpcPackageImporter.ImportSync(_config.ConnectionString, xmlPath, modelInfoXmlPath, npcEventXmlPath);
 				statusValueLabel.Text = "Import complete";
 				AppendLog($"Npc import complete. Inserted NPC rows {summary.InsertedNpcCount}. Ignored no-map rows {summary.IgnoredNoMapNpcCount}, empty portal blocks {summary.IgnoredEmptyPortalCount}. Rebuilt child rows: items {summary.InsertedNpcItemCount}, portals {summary.InsertedNpcPortalCount}, portal entries {summary.InsertedNpcPortalAmountCount}, requirements {summary.InsertedNpcPortalRequirementCount}.");
 				MessageBox.Show($"Import completed successfully.\n\nInserted missing Asset.Npc rows: {summary.InsertedNpcCount}\nIgnored no-map NPC rows: {summary.IgnoredNoMapNpcCount}\nIgnored empty portal blocks: {summary.IgnoredEmptyPortalCount}\nDeleted old NpcItem rows for XML NPCs: {summary.DeletedNpcItemCount}\nInserted NpcItem rows: {summary.InsertedNpcItemCount}\nDeleted old NpcPortal rows for XML NPCs: {summary.DeletedNpcPortalCount}\nInserted NpcPortal rows: {summary.InsertedNpcPortalCount}\nDeleted old portal entry rows: {summary.DeletedNpcPortalAmountCount}\nInserted portal entry rows: {summary.InsertedNpcPortalAmountCount}\nDeleted old portal requirement rows: {summary.DeletedNpcPortalRequirementCount}\nInserted portal requirement rows: {summary.InsertedNpcPortalRequirementCount}\nTargets: Asset.Npc, Asset.NpcItem, Asset.NpcPortal, Asset.NpcPortalsAmount, Asset.NpcPortals\nMode: preserve Asset.Npc identities, sync children for Npc.xml rows", "Import Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -697,7 +695,7 @@ public partial class Form1
 				AppendLog("Starting Quest replace import.");
 				// Every Asset quest table is replaced in one transaction. Character progress
 				// tables are outside its scope, per the prompt.
-				var summary = XmlTool.Importers.QuestAssetImporter.ImportReplace(_config.ConnectionString, xmlPath);
+				var summary = QuestAssetImporter.ImportReplace(_config.ConnectionString, xmlPath);
 				statusValueLabel.Text = "Import complete";
 				AppendLog($"Quest import complete. Deleted quests {summary.DeletedQuestCount}, conditions {summary.DeletedConditionCount}, goals {summary.DeletedGoalCount}, rewards {summary.DeletedRewardCount}, reward objects {summary.DeletedRewardObjectCount}, supplies {summary.DeletedSupplyCount}, events {summary.DeletedEventCount}. Inserted quests {summary.InsertedQuestCount}, conditions {summary.InsertedConditionCount}, goals {summary.InsertedGoalCount}, rewards {summary.InsertedRewardCount}, reward objects {summary.InsertedRewardObjectCount}, supplies {summary.InsertedSupplyCount}, events {summary.InsertedEventCount}.");
 				// UnsupportedRewardTypeCount counts reward rows that were still inserted. They are
@@ -740,7 +738,7 @@ public partial class Form1
 				AppendLog("Starting MapRegion targeted merge import.");
 				// ImportMergeReplace upserts Asset.MapRegionList and replaces Asset.MapRegion only
 				// for maps listed in the XML. Region lists for all other maps stay untouched.
-				var summary = XmlTool.Importers.MapRegionAssetImporter.ImportMergeReplace(_config.ConnectionString, xmlPath, buffRegionXmlPath, limitEvoXmlPath);
+				var summary = MapRegionAssetImporter.ImportMergeReplace(_config.ConnectionString, xmlPath, buffRegionXmlPath, limitEvoXmlPath);
 				statusValueLabel.Text = "Import complete";
 				AppendLog($"MapRegion import complete. Updated lists {summary.UpdatedMapRegionListCount}, inserted lists {summary.InsertedMapRegionListCount}, deleted regions {summary.DeletedMapRegionCount}, inserted regions {summary.InsertedMapRegionCount}. Client-only buff regions {summary.BuffRegionCount}, limit evo regions {summary.LimitEvoRegionCount}.");
 				MessageBox.Show($"Import completed successfully.\n\nUpdated MapRegionList rows: {summary.UpdatedMapRegionListCount}\nInserted MapRegionList rows: {summary.InsertedMapRegionListCount}\nDeleted MapRegion rows for XML maps: {summary.DeletedMapRegionCount}\nInserted MapRegion rows: {summary.InsertedMapRegionCount}\nClient-only MapBuffRegion rows ignored: {summary.BuffRegionCount}\nClient-only MapLimitEvo rows ignored: {summary.LimitEvoRegionCount}\nTargets: Asset.MapRegionList, Asset.MapRegion", "Import Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -779,7 +777,7 @@ public partial class Form1
 				// AreaCheck.xml is only counted. Invoke-rate padding values are written as chance
 				// 0 and counted in InvalidInvokeRateCount, and s_nMemorySkill is skipped and
 				// counted in IgnoredMemorySkillCount.
-				var summary = XmlTool.Importers.SkillAssetImporter.ImportReplace(_config.ConnectionString, xmlPath, tamerSkillXmlPath, areaCheckXmlPath);
+				var summary = SkillAssetImporter.ImportReplace(_config.ConnectionString, xmlPath, tamerSkillXmlPath, areaCheckXmlPath);
 				statusValueLabel.Text = "Import complete";
 				AppendLog($"Skill import complete. Deleted SkillInfo {summary.DeletedSkillInfoCount}, SkillCode {summary.DeletedSkillCodeCount}, SkillCodeApply {summary.DeletedSkillCodeApplyCount}, TamerSkill {summary.DeletedTamerSkillCount}. Inserted SkillInfo {summary.InsertedSkillInfoCount}, SkillCode {summary.InsertedSkillCodeCount}, SkillCodeApply {summary.InsertedSkillCodeApplyCount}, TamerSkill {summary.InsertedTamerSkillCount}. AreaCheck client-only rows {summary.AreaCheckCount}.");
 				MessageBox.Show($"Import completed successfully.\n\nDeleted SkillInfo rows: {summary.DeletedSkillInfoCount}\nDeleted SkillCode rows: {summary.DeletedSkillCodeCount}\nDeleted SkillCodeApply rows: {summary.DeletedSkillCodeApplyCount}\nDeleted TamerSkill rows: {summary.DeletedTamerSkillCount}\n\nInserted SkillInfo rows: {summary.InsertedSkillInfoCount}\nInserted SkillCode rows: {summary.InsertedSkillCodeCount}\nInserted SkillCodeApply rows: {summary.InsertedSkillCodeApplyCount}\nInserted TamerSkill rows: {summary.InsertedTamerSkillCount}\n\nClient-only AreaCheck rows ignored: {summary.AreaCheckCount}\nInvalid invoke-rate rows clamped to chance 0: {summary.InvalidInvokeRateCount}\ns_nMemorySkill rows ignored: {summary.IgnoredMemorySkillCount}\nTargets: Asset.SkillInfo, Asset.SkillCode, Asset.SkillCodeApply, Asset.TamerSkill", "Import Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);

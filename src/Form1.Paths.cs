@@ -42,8 +42,8 @@ namespace XmlTool
 				// discovered."
 				int xmlFileCount = directory.GetFiles("*.xml", SearchOption.AllDirectories).Length;
 				// Singular wording only for exactly one file; 0 and 2 and up use the plural form.
-				string xmlSummary = ((xmlFileCount == 1) ? "1 XML file discovered." : $"{xmlFileCount} XML files discovered.");
-				yield return new ImportProfileViewModel(directory.Name, "XML package discovered for " + directory.Name + ". SQL mapping has not been implemented yet.", directory.Name, new string[1] { "SQL mapping pending" }, new string[4] { xmlSummary, "The XML package is available from BinXmlConverter2 output.", "This profile is listed so we can plan DB mapping package by package.", "Import stays disabled until we confirm the target table design." }, supportsValidation: false, supportsImport: false, "Mapping pending");
+				string xmlSummary = xmlFileCount == 1 ? "1 XML file discovered." : $"{xmlFileCount} XML files discovered.";
+				yield return new ImportProfileViewModel(directory.Name, "XML package discovered for " + directory.Name + ". SQL mapping has not been implemented yet.", directory.Name, new[] { "SQL mapping pending" }, new[] { xmlSummary, "The XML package is available from BinXmlConverter2 output.", "This profile is listed so we can plan DB mapping package by package.", "Import stays disabled until we confirm the target table design." }, supportsValidation: false, supportsImport: false, "Mapping pending");
 			}
 
 			string modelFile = Path.Combine(xmlRoot, "Model.xml");
@@ -53,7 +53,7 @@ namespace XmlTool
 			{
 				// XmlPath here is the file name Model.xml, not a folder, which
 				// ResolveProfileXmlPath handles through PathExists.
-				yield return new ImportProfileViewModel("Model", "Model.dat XML package discovered. SQL mapping has not been implemented yet.", Path.GetFileName(modelFile), new string[1] { "SQL mapping pending" }, new string[3] { "1 XML file discovered.", "Model.dat is visible in the importer for planning.", "Import stays disabled until we confirm whether it belongs in SQL." }, supportsValidation: false, supportsImport: false, "Mapping pending");
+				yield return new ImportProfileViewModel("Model", "Model.dat XML package discovered. SQL mapping has not been implemented yet.", Path.GetFileName(modelFile), new[] { "SQL mapping pending" }, new[] { "1 XML file discovered.", "Model.dat is visible in the importer for planning.", "Import stays disabled until we confirm whether it belongs in SQL." }, supportsValidation: false, supportsImport: false, "Mapping pending");
 			}
 		}
 
@@ -96,7 +96,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, profile.XmlPath);
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", profile.XmlPath),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", profile.XmlPath)
@@ -115,7 +115,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "Monster\\MonsterSkill.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "Monster\\MonsterSkill.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "Monster\\MonsterSkill.xml")
@@ -132,7 +132,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "Skill\\TamerSkill.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "Skill\\TamerSkill.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "Skill\\TamerSkill.xml")
@@ -147,7 +147,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "Skill\\AreaCheck.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "Skill\\AreaCheck.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "Skill\\AreaCheck.xml")
@@ -162,7 +162,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "Achieve\\AchieveHeader.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "Achieve\\AchieveHeader.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "Achieve\\AchieveHeader.xml")
@@ -177,7 +177,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "DigimonEvo\\BattleEvo.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "DigimonEvo\\BattleEvo.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "DigimonEvo\\BattleEvo.xml")
@@ -192,7 +192,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "Digimon_Book\\DeckOption.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "Digimon_Book\\DeckOption.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "Digimon_Book\\DeckOption.xml")
@@ -207,7 +207,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "Digimon_Book\\EncyclopediaException.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "Digimon_Book\\EncyclopediaException.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "Digimon_Book\\EncyclopediaException.xml")
@@ -222,7 +222,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "Digimon_Book\\DeckComposition.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "Digimon_Book\\DeckComposition.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "Digimon_Book\\DeckComposition.xml")
@@ -237,7 +237,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "InfiniteWar\\StageInfo.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "InfiniteWar\\StageInfo.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "InfiniteWar\\StageInfo.xml")
@@ -252,7 +252,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "InfiniteWar\\SummonMonster.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "InfiniteWar\\SummonMonster.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "InfiniteWar\\SummonMonster.xml")
@@ -267,7 +267,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "InfiniteWar\\RankReward.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "InfiniteWar\\RankReward.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "InfiniteWar\\RankReward.xml")
@@ -282,7 +282,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "InfiniteWar\\AwardNpc.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "InfiniteWar\\AwardNpc.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "InfiniteWar\\AwardNpc.xml")
@@ -297,7 +297,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "ItemList\\ItemMaking.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "ItemList\\ItemMaking.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "ItemList\\ItemMaking.xml")
@@ -312,7 +312,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "ItemList\\ItemAcessorys.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "ItemList\\ItemAcessorys.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "ItemList\\ItemAcessorys.xml")
@@ -327,7 +327,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "ItemList\\ItemXai.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "ItemList\\ItemXai.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "ItemList\\ItemXai.xml")
@@ -342,7 +342,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "Npc\\ModelInfo.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "Npc\\ModelInfo.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "Npc\\ModelInfo.xml")
@@ -357,7 +357,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "Npc\\NpcEvent.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "Npc\\NpcEvent.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "Npc\\NpcEvent.xml")
@@ -372,7 +372,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "MapRegion\\MapBuffRegion.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "MapRegion\\MapBuffRegion.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "MapRegion\\MapBuffRegion.xml")
@@ -387,7 +387,7 @@ namespace XmlTool
 				return Path.Combine(_config.XmlRootPath, "MapRegion\\MapLimitEvo.xml");
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML", "MapRegion\\MapLimitEvo.xml"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML", "MapRegion\\MapLimitEvo.xml")
@@ -422,7 +422,7 @@ namespace XmlTool
 				return _config.XmlRootPath;
 			}
 
-			string[] candidates = new string[2]
+			string[] candidates = new[]
 			{
 				Path.Combine(ResolveRepositoryRoot(), "DMO_GSP_Ver487\\XML"),
 				Path.Combine(ResolveRepositoryRoot(), "DProject_vs2022\\Tool\\BinXmlConverter2\\bin\\Debug\\net8.0-windows\\XML")

@@ -8,7 +8,7 @@ using System.Xml.Linq;
 
 namespace XmlTool
 {
-    public partial class Form1 : System.Windows.Forms.Form
+    public partial class Form1 : Form
     {
         /// <summary>
         /// Yields one view model per known exporter package, in a fixed order. Entries are built
