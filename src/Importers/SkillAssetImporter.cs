@@ -281,7 +281,7 @@ public static class SkillAssetImporter
             var areaCount = element.Element("s_nArea")?.Elements("Area").Count() ?? 0;
             // Each AreaCheck row must hold exactly 30 Area elements. These rows are only validated
             // and counted, never written to the database.
-            if (areaCount != FixedTamerSkillDurationSeconds)
+            if (areaCount != 30)
                 throw new InvalidOperationException($"{recordContext} must contain exactly 30 Area values.");
         }
         return count;
