@@ -7,16 +7,7 @@ namespace XmlTool.Importers
 {
     public class BuffImporter
     {
-        /// <summary>
-        /// The field initializer is overwritten by the constructor, so this value never reaches the
-        /// connection.
-        /// </summary>
-        private readonly string _connectionString = "Buff.xml";
-
-        /// <summary>
-        /// Import takes its path as a parameter, which hides this field inside that method.
-        /// </summary>
-        private string xmlPath = @"XML\Buff.xml";
+        private readonly string _connectionString;
 
         public BuffImporter(string connectionString)
         {
@@ -36,7 +27,7 @@ namespace XmlTool.Importers
 
             // Descendants matches Buff elements at any depth, not only direct children of the
             // root.
-            foreach (var mob in doc.Descendants("Buff"))
+            foreach (var buff in doc.Descendants("Buff"))
             {
                 var cmd = new SqlCommand(@"
 INSERT INTO Buff
@@ -46,17 +37,17 @@ VALUES
 
                 // The explicit casts throw if an element is missing or not an integer, and the
                 // transaction, left uncommitted, then discards the rows already inserted.
-                cmd.Parameters.AddWithValue("@BuffId", (int)mob.Element("s_dwID"));
+                cmd.Parameters.AddWithValue("@BuffId", (int)buff.Element("s_dwID"));
                 // A missing Name element becomes an empty string rather than failing the row.
-                cmd.Parameters.AddWithValue("@Name", (string)mob.Element("s_szName") ?? "");
-                cmd.Parameters.AddWithValue("@DigimonSkillCode", (int)mob.Element("s_dwDigimonSkillCode"));
-                cmd.Parameters.AddWithValue("@SkillCode", (int)mob.Element("s_dwSkillCode"));
-                cmd.Parameters.AddWithValue("@MinLevel", (int)mob.Element("s_nMinLv"));
-                cmd.Parameters.AddWithValue("@ConditionLevel", (int)mob.Element("s_nConditionLv"));
-                cmd.Parameters.AddWithValue("@Class", (int)mob.Element("s_nBuffClass"));
-                cmd.Parameters.AddWithValue("@Type", (int)mob.Element("s_nBuffType"));
-                cmd.Parameters.AddWithValue("@LifeType", (int)mob.Element("s_nBuffLifeType"));
-                cmd.Parameters.AddWithValue("@TimeType", (int)mob.Element("s_nBuffTimeType"));
+                cmd.Parameters.AddWithValue("@Name", (string)buff.Element("s_szName") ?? "");
+                cmd.Parameters.AddWithValue("@DigimonSkillCode", (int)buff.Element("s_dwDigimonSkillCode"));
+                cmd.Parameters.AddWithValue("@SkillCode", (int)buff.Element("s_dwSkillCode"));
+                cmd.Parameters.AddWithValue("@MinLevel", (int)buff.Element("s_nMinLv"));
+                cmd.Parameters.AddWithValue("@ConditionLevel", (int)buff.Element("s_nConditionLv"));
+                cmd.Parameters.AddWithValue("@Class", (int)buff.Element("s_nBuffClass"));
+                cmd.Parameters.AddWithValue("@Type", (int)buff.Element("s_nBuffType"));
+                cmd.Parameters.AddWithValue("@LifeType", (int)buff.Element("s_nBuffLifeType"));
+                cmd.Parameters.AddWithValue("@TimeType", (int)buff.Element("s_nBuffTimeType"));
 
                 cmd.ExecuteNonQuery();
             }
