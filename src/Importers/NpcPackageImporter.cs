@@ -417,9 +417,8 @@ VALUES
 
             command.Parameters["@NpcId"].Value = record.NpcId;
             command.Parameters["@MapId"].Value = record.MapId;
-            object? innerKey = command.ExecuteScalar();
-            long innerId = Convert.ToInt64(innerKey, CultureInfo.InvariantCulture);
-            npcAssetIds.Add(record.Key, innerId);
+            long npcAssetId = Convert.ToInt64(command.ExecuteScalar(), CultureInfo.InvariantCulture);
+            npcAssetIds.Add(record.Key, npcAssetId);
             insertedCount++;
         }
 
@@ -569,17 +568,15 @@ VALUES
             // PortalCount stores the number of entries; ReadPortal guarantees it is at least 1.
             insertPortalCommand.Parameters["@PortalCount"].Value = record.Portal.Entries.Count;
             insertPortalCommand.Parameters["@NpcAssetId"].Value = npcAssetId;
-            object? innerPortalId = insertPortalCommand.ExecuteScalar();
-            long innerPortalId64 = Convert.ToInt64(innerPortalId, CultureInfo.InvariantCulture);
+            long npcPortalId = Convert.ToInt64(insertPortalCommand.ExecuteScalar(), CultureInfo.InvariantCulture);
             result.PortalCount++;
 
             foreach (NpcPortalEntryRecord entry in record.Portal.Entries)
             {
                 // Each entry gets its own amount row under the portal just inserted. The
                 // requirements then point at that amount row.
-                insertPortalAmountCommand.Parameters["@NpcPortalId"].Value = innerPortalId64;
-                object? portalAmountId = insertPortalAmountCommand.ExecuteScalar();
-                long innerPortalAmountId = Convert.ToInt64(portalAmountId, CultureInfo.InvariantCulture);
+                insertPortalAmountCommand.Parameters["@NpcPortalId"].Value = npcPortalId;
+                long npcPortalAmountId = Convert.ToInt64(insertPortalAmountCommand.ExecuteScalar(), CultureInfo.InvariantCulture);
                 result.PortalAmountCount++;
 
                 foreach (NpcPortalRequirementRecord requirement in entry.Requirements)
@@ -587,7 +584,7 @@ VALUES
                     insertPortalRequirementCommand.Parameters["@Type"].Value = requirement.EnableType;
                     // EnableCount is stored as ResourceAmount and EnableId as ItemId.
                     insertPortalRequirementCommand.Parameters["@ResourceAmount"].Value = requirement.EnableCount;
-                    insertPortalRequirementCommand.Parameters["@NpcPortalAmountId"].Value = innerPortalAmountId;
+                    insertPortalRequirementCommand.Parameters["@NpcPortalAmountId"].Value = npcPortalAmountId;
                     insertPortalRequirementCommand.Parameters["@ItemId"].Value = requirement.EnableId;
                     insertPortalRequirementCommand.ExecuteNonQuery();
                     result.PortalRequirementCount++;
