@@ -76,7 +76,7 @@ public static class TutorialProfileInspector
             DuplicateIndexCount = CountDuplicates(rows.Select(x => x.Index)),
             MissingIndexCount = missingIndexCount,
             NonContiguousIndexCount = actualIndexes.SequenceEqual(expectedIndexes) ? 0 : 1,
-            LongTextCount = rows.Count(x => x.TextLength > 255),
+            LongTextCount = rows.Count(x => x.TextLength > TutorialTextLength - 1),
             IndexRange = FormatRange(rows.Select(x => x.Index)),
             TextLengthRange = FormatRange(rows.Select(x => x.TextLength)),
             MaxTextLength = rows.Max(x => x.TextLength)
